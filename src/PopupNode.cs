@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// PopupNodeのベース
+/// </summary>
+public class PopupNode : MonoBehaviour
+{
+}
