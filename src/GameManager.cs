@@ -17,11 +17,11 @@ public class GameManager : SingletonMonoBehaviour<GameManager>
     // Use this for initialization
     void Start ()
     {
-        // States are registered in Start. Update only calls UpdateCurrentState, so the first frame
-        // runs whatever the state machine starts in.
+        // States are registered in Start, then Init is entered so Update runs it from the first frame.
         _state.RegistStateFunc(eState.Init, new StateMachine<eState>.BaseStateFunction(null, UpdateInitState, null));
         _state.RegistStateFunc(eState.Main, new StateMachine<eState>.BaseStateFunction(null, UpdateMainState, null));
         _state.RegistStateFunc(eState.PlayerDead, new StateMachine<eState>.BaseStateFunction(null, UpdatePlayerDeadState, null));
+        _state.ChangeState(eState.Init);
 	}
 	
 	// Update is called once per frame

@@ -136,7 +136,7 @@ public class LoginScene : BaseScene
             case 1:
                 if (NetworkManager.Instance.IsBusy == false)
                 {
-                    if (NetworkManager.Instance.LastError == NetworkManager.ErrorType.NO_ERROR)
+                    if (NetworkManager.Instance.LastError == NetworkManager.ErrorType.None)
                     {
                         RankingPopup.SetRankingDataFromJsonString(NetworkManager.Instance.LastWWWStr, RankingPopup.eRankingType.Rate);
                     }
@@ -156,7 +156,7 @@ public class LoginScene : BaseScene
             case 3:
                 if (NetworkManager.Instance.IsBusy == false)
                 {
-                    if (NetworkManager.Instance.LastError == NetworkManager.ErrorType.NO_ERROR)
+                    if (NetworkManager.Instance.LastError == NetworkManager.ErrorType.None)
                     {
                         RankingPopup.SetRankingDataFromJsonString(NetworkManager.Instance.LastWWWStr, RankingPopup.eRankingType.Win);
                     }
@@ -190,7 +190,7 @@ public class LoginScene : BaseScene
             case 1:
                 if (NetworkManager.Instance.IsBusy == false)
                 {
-                    if(NetworkManager.Instance.LastError == NetworkManager.ErrorType.NO_ERROR)
+                    if(NetworkManager.Instance.LastError == NetworkManager.ErrorType.None)
                     {
                         if (CampaignManager.SetCurrentCampaignDataFromJson(NetworkManager.Instance.LastWWWStr) == false)
                         {
@@ -226,7 +226,7 @@ public class LoginScene : BaseScene
             case 1:
                 if (NetworkManager.Instance.IsBusy == false)
                 {
-                    if (NetworkManager.Instance.LastError == NetworkManager.ErrorType.NO_ERROR)
+                    if (NetworkManager.Instance.LastError == NetworkManager.ErrorType.None)
                     {
                         if(NetworkManager.Instance.LastWWWStr != Application.version)
                         {
@@ -299,7 +299,7 @@ public class LoginScene : BaseScene
             case 0:
                 if (NetworkManager.Instance.IsBusy == false)
                 {
-                    if (NetworkManager.Instance.LastError != NetworkManager.ErrorType.NO_ERROR)
+                    if (NetworkManager.Instance.LastError != NetworkManager.ErrorType.None)
                     {
                         // 失敗
                         if (NetworkManager.Instance.LastError == NetworkManager.ErrorType.IDPW)
@@ -408,7 +408,7 @@ public class LoginScene : BaseScene
             case 1:
                 if (NetworkManager.Instance.IsBusy == false)
                 {
-                    if (NetworkManager.Instance.LastError != NetworkManager.ErrorType.NO_ERROR)
+                    if (NetworkManager.Instance.LastError != NetworkManager.ErrorType.None)
                     {
                         // 失敗
                         PopupManager.OpenPopup(

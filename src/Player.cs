@@ -2030,10 +2030,10 @@ public class Player : IngameObject
 		// ShotOwnerの番号は撃ったプレイヤーのやつ
 		if (_nearPlayerLength > t_suitableSyncLength) {
 			//自分の中でもRPC送る
-			RPCShoot (GetPhotonPlayerID (), _shotCount, (short)ShotManager.eShotType.NormalBullet, shotdata, shooterdata, attackPower);
+			RPCShoot (GetPhotonPlayerID (), _shotCount, (short)ShotManager.eShotType.Normal, shotdata, shooterdata, attackPower);
 		} else {
 			//いままでどおり他のプレイヤーに送信する
-			PlayerManager.RequestRPCShoot (GetPhotonPlayerID (), _shotCount, (short)ShotManager.eShotType.NormalBullet, shotdata, shooterdata, attackPower);
+			PlayerManager.RequestRPCShoot (GetPhotonPlayerID (), _shotCount, (short)ShotManager.eShotType.Normal, shotdata, shooterdata, attackPower);
 		}
 
 		// 攻撃可能回数を減らす

@@ -97,7 +97,7 @@ public class PopupCampaign : Popup
 				break;
 			}
 		}
-		if (SingletonMonoBehaviour<NetworkManager>.Instance.LastError != NetworkCommunication.eErrorType.None) {
+		if (SingletonMonoBehaviour<NetworkManager>.Instance.LastError != NetworkManager.ErrorType.None) {
 			PopupManager.OpenPopup("キャンペーン応募失敗", Popup.PopButtonType.OK);
 			yield break;
 		}

@@ -72,7 +72,7 @@ public class PopupChangeNickName : Popup
 			// The name is read from the field again after the request, so edits made while it is
 			// pending would be what gets shown and saved.
 			string changeNickName = GetInput();
-			if (SingletonMonoBehaviour<NetworkManager>.Instance.LastError != NetworkCommunication.eErrorType.None) {
+			if (SingletonMonoBehaviour<NetworkManager>.Instance.LastError != NetworkManager.ErrorType.None) {
 				// ニックネーム変更エラー
 				PopupManager.OpenPopup("ニックネーム変更エラー : " + SingletonMonoBehaviour<NetworkManager>.Instance.LastError.ToString());
 				// On error the popup stays open and WaitChange is kept, so this branch runs again

@@ -112,7 +112,7 @@ public class PopupCharacterChange : Popup
 				// This assumes the NetworkManager instance still exists; if it was destroyed after
 				// the request, this line throws.
 				if (!SingletonMonoBehaviour<NetworkManager>.Instance.IsBusy) {
-					if (SingletonMonoBehaviour<NetworkManager>.Instance.LastError != NetworkCommunication.eErrorType.None) {
+					if (SingletonMonoBehaviour<NetworkManager>.Instance.LastError != NetworkManager.ErrorType.None) {
 						PopupManager.OpenPopup("ネットワークエラー:" + SingletonMonoBehaviour<NetworkManager>.Instance.LastError.ToString());
 					}
 					else {

@@ -124,7 +124,7 @@ public class PopupManager : SingletonMonoBehaviour<PopupManager>
 
 	// ポップアップ生成
 	public static Popup OpenPopup(string text
-																, Popup.PopButtonType buttonType
+																, Popup.PopButtonType buttonType = Popup.PopButtonType.OK
 																, float popWaitTime = 0.0f
 																, Popup.PopupDelegate onPushOKDelegate = null
 																, Popup.PopupDelegate onPushYesDelegate = null

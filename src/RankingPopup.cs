@@ -247,7 +247,7 @@ public class RankingPopup : Popup
         // per request.
         if (!SingletonMonoBehaviour<NetworkManager>.Instance.IsBusy)
         {
-            if (SingletonMonoBehaviour<NetworkManager>.Instance.LastError == NetworkManager.ErrType.NoError)
+            if (SingletonMonoBehaviour<NetworkManager>.Instance.LastError == NetworkManager.ErrorType.None)
             {
                 SetRankingDataFromJsonString(SingletonMonoBehaviour<NetworkManager>.Instance.LastWWWStr, _rankingType);
             }

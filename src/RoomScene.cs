@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using GameTypes;
 
 
 public class RoomScene : SingletonMonoBehaviour<RoomScene> {

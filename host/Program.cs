@@ -1,0 +1,25 @@
+// The start: registers the scene table, loads the first scene and runs the frame loop until
+// stopped, printing the log. Settings: GAME_SERVER and PHOTON_SERVER/PHOTON_PORT point the game at
+// the stand-in servers, GAME_DATA_PATH moves the save folder.
+using System;
+using System.Diagnostics;
+using System.Threading;
+using UnityEngine;
+
+public static class Program
+{
+    public static void Main()
+    {
+        UnityEngine.Debug.Logged += (type, message) => Console.WriteLine("[" + Time.frameCount + "] " + (type == LogType.Log ? "" : type + ": ") + message);
+        Scenes.Boot();
+        var clock = Stopwatch.StartNew();
+        double next = 0;
+        while (true)
+        {
+            Engine.Frame();
+            next += 1.0 / (Application.targetFrameRate > 0 ? Application.targetFrameRate : 60);
+            int wait = (int)((next - clock.Elapsed.TotalSeconds) * 1000);
+            if (wait > 0) Thread.Sleep(wait);
+        }
+    }
+}

@@ -1,0 +1,366 @@
+// Stand-in for the game engine's object model (Object, GameObject, Component, Transform,
+// MonoBehaviour and its lifecycle), written from what src/ calls. It keeps the state the game code
+// reads back and runs the lifecycle as shared/DESIGN.md says; nothing is drawn.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    [AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
+    [AttributeUsage(AttributeTargets.Field)] public class HideInInspector : Attribute { }
+    [AttributeUsage(AttributeTargets.Field)] public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
+    [AttributeUsage(AttributeTargets.Field)] public class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
+    [AttributeUsage(AttributeTargets.Field)] public class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
+    [AttributeUsage(AttributeTargets.Field)] public class MultilineAttribute : Attribute { public MultilineAttribute(int lines = 3) { } }
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public class RequireComponent : Attribute { public RequireComponent(Type type) { } }
+
+    public class Object
+    {
+        internal bool destroyed;
+        internal bool dontDestroyOnLoad;
+        static int nextId;
+        readonly int id = ++nextId;
+        string _name;
+
+        public virtual string name { get { return _name; } set { _name = value; } }
+        public int GetInstanceID() { return id; }
+        public override int GetHashCode() { return id; }
+        public override bool Equals(object other) { return other is Object o ? this == o : (other == null && destroyed); }
+        public override string ToString() { return name + " (" + GetType().Name + ")"; }
+
+        static bool IsNull(Object o) { return o is null || o.destroyed; }
+        public static bool operator ==(Object a, Object b)
+        {
+            if (IsNull(a) || IsNull(b)) return IsNull(a) && IsNull(b);
+            return ReferenceEquals(a, b);
+        }
+        public static bool operator !=(Object a, Object b) { return !(a == b); }
+        public static implicit operator bool(Object o) { return !IsNull(o); }
+
+        public static void Destroy(Object obj, float t = 0f)
+        {
+            if (IsNull(obj)) return;
+            if (t > 0f) Engine.destroyLater.Add((obj, Time.time + t));
+            else if (!Engine.destroyQueue.Contains(obj)) Engine.destroyQueue.Add(obj);
+        }
+        public static void DestroyImmediate(Object obj) { Engine.DestroyNow(obj); }
+
+        public static void DontDestroyOnLoad(Object target)
+        {
+            GameObject go = target as GameObject ?? (target as Component)?.gameObject;
+            if (go == null) return;
+            go.transform.root.gameObject.dontDestroyOnLoad = true;
+        }
+
+        public static Object FindObjectOfType(Type type)
+        {
+            foreach (GameObject go in Engine.objects)
+            {
+                if (go.destroyed || go.isAsset || !go.activeInHierarchy) continue;
+                foreach (Component c in go.components)
+                    if (!c.destroyed && type.IsInstanceOfType(c)) return c;
+            }
+            return null;
+        }
+        public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
+        public static T[] FindObjectsOfType<T>() where T : Object
+        {
+            var list = new List<T>();
+            foreach (GameObject go in Engine.objects)
+            {
+                if (go.destroyed || go.isAsset || !go.activeInHierarchy) continue;
+                foreach (Component c in go.components)
+                    if (!c.destroyed && c is T t) list.Add(t);
+            }
+            return list.ToArray();
+        }
+
+        public static T Instantiate<T>(T original) where T : Object { return (T)Engine.Clone(original, null); }
+        public static T Instantiate<T>(T original, Transform parent) where T : Object { return Instantiate(original, parent, false); }
+        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
+        {
+            T copy = (T)Engine.Clone(original, parent);
+            return copy;
+        }
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
+        {
+            T copy = (T)Engine.Clone(original, null);
+            Transform t = (copy as GameObject)?.transform ?? (copy as Component)?.transform;
+            if (t != null) { t.position = position; t.rotation = rotation; }
+            return copy;
+        }
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
+        {
+            T copy = (T)Engine.Clone(original, parent);
+            Transform t = (copy as GameObject)?.transform ?? (copy as Component)?.transform;
+            if (t != null) { t.position = position; t.rotation = rotation; }
+            return copy;
+        }
+    }
+
+    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
+    public enum HideFlags { None = 0, HideAndDontSave = 61 }
+    public enum Space { World, Self }
+
+    public class GameObject : Object
+    {
+        internal readonly List<Component> components = new List<Component>();
+        internal bool activeSelfValue = true;
+        internal bool isAsset;
+        public string tag = "Untagged";
+        public int layer;
+        public HideFlags hideFlags;
+
+        public GameObject() : this("New Game Object") { }
+        public GameObject(string name, params Type[] types)
+        {
+            this.name = name;
+            Engine.objects.Add(this);
+            AddComponentInternal(typeof(Transform), false);
+            foreach (Type t in types) AddComponent(t);
+        }
+        internal GameObject(string name, bool rect)
+        {
+            this.name = name;
+            Engine.objects.Add(this);
+            AddComponentInternal(rect ? typeof(RectTransform) : typeof(Transform), false);
+        }
+
+        public Transform transform { get { return (Transform)components[0]; } }
+        public GameObject gameObject { get { return this; } }
+        public bool activeSelf { get { return activeSelfValue; } }
+        public bool activeInHierarchy
+        {
+            get
+            {
+                if (isAsset || destroyed) return false;
+                for (Transform t = transform; t != null; t = t.parentValue)
+                    if (!t.gameObject.activeSelfValue || t.gameObject.isAsset) return false;
+                return true;
+            }
+        }
+        public bool CompareTag(string t) { return tag == t; }
+
+        public void SetActive(bool value)
+        {
+            if (activeSelfValue == value) return;
+            var before = transform.SelfAndDescendants().Select(t => (t.gameObject, t.gameObject.activeInHierarchy)).ToList();
+            activeSelfValue = value;
+            foreach (var (go, was) in before)
+            {
+                bool now = go.activeInHierarchy;
+                if (now == was) continue;
+                foreach (Component c in go.components.ToArray())
+                    if (c is MonoBehaviour mb && !mb.destroyed)
+                    {
+                        if (now) { Engine.EnsureAwake(mb); if (mb.enabledValue) Engine.Call(mb, "OnEnable"); }
+                        else { if (mb.enabledValue && mb.awoken) Engine.Call(mb, "OnDisable"); mb.StopAllCoroutines(); }
+                    }
+            }
+        }
+
+        public Component AddComponent(Type type) { return AddComponentInternal(type, true); }
+        public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
+        internal Component AddComponentInternal(Type type, bool lifecycle)
+        {
+            var c = (Component)Activator.CreateInstance(type, true);
+            c.gameObjectValue = this;
+            components.Add(c);
+            Engine.ComponentAdded?.Invoke(c);
+            if (lifecycle)
+            {
+                Engine.FillPlaceholders(c);
+                if (c is MonoBehaviour mb && activeInHierarchy)
+                {
+                    Engine.EnsureAwake(mb);
+                    if (mb.enabledValue && !mb.destroyed) Engine.Call(mb, "OnEnable");
+                }
+            }
+            return c;
+        }
+
+        public Component GetComponent(Type type)
+        {
+            foreach (Component c in components) if (!c.destroyed && type.IsInstanceOfType(c)) return c;
+            if (placeholder && !type.IsAbstract && !type.IsInterface && typeof(Component).IsAssignableFrom(type)) return AddComponent(type);
+            return null;
+        }
+        internal bool placeholder;
+        public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
+        public Component GetComponent(string type) { return components.FirstOrDefault(c => !c.destroyed && c.GetType().Name == type); }
+        public T GetComponentInChildren<T>(bool includeInactive = false)
+        {
+            foreach (Transform t in transform.SelfAndDescendants())
+            {
+                if (!includeInactive && !t.gameObject.activeInHierarchy && !isAsset) continue;
+                foreach (Component c in t.gameObject.components) if (!c.destroyed && c is T found) return found;
+            }
+            if (placeholder) return GetComponent<T>();
+            return default;
+        }
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false)
+        {
+            var list = new List<T>();
+            foreach (Transform t in transform.SelfAndDescendants())
+            {
+                if (!includeInactive && !t.gameObject.activeInHierarchy && !isAsset) continue;
+                foreach (Component c in t.gameObject.components) if (!c.destroyed && c is T found) list.Add(found);
+            }
+            return list.ToArray();
+        }
+        public T GetComponentInParent<T>()
+        {
+            for (Transform t = transform; t != null; t = t.parentValue)
+                foreach (Component c in t.gameObject.components) if (!c.destroyed && c is T found) return found;
+            return default;
+        }
+        public T[] GetComponents<T>() { return components.Where(c => !c.destroyed).OfType<T>().ToArray(); }
+
+        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        {
+            Engine.Send(this, methodName, value == null ? new object[0] : new[] { value });
+        }
+        public void SendMessage(string methodName, SendMessageOptions options) { Engine.Send(this, methodName, new object[0]); }
+        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        {
+            foreach (Transform t in transform.SelfAndDescendants()) t.gameObject.SendMessage(methodName, value, options);
+        }
+
+        public static GameObject Find(string name)
+        {
+            if (name.Contains("/"))
+            {
+                string[] parts = name.TrimStart('/').Split('/');
+                GameObject root = Find(parts[0]);
+                Transform t = root?.transform.Find(string.Join("/", parts.Skip(1)));
+                return t?.gameObject;
+            }
+            return Engine.objects.FirstOrDefault(g => !g.destroyed && g.name == name && g.activeInHierarchy);
+        }
+        public static GameObject FindWithTag(string tag) { return Engine.objects.FirstOrDefault(g => !g.destroyed && g.tag == tag && g.activeInHierarchy); }
+        public static GameObject[] FindGameObjectsWithTag(string tag) { return Engine.objects.Where(g => !g.destroyed && g.tag == tag && g.activeInHierarchy).ToArray(); }
+    }
+
+    public class Component : Object
+    {
+        internal GameObject gameObjectValue;
+        public GameObject gameObject { get { return gameObjectValue; } }
+        public Transform transform { get { return gameObjectValue.transform; } }
+        public override string name { get { return gameObjectValue.name; } set { gameObjectValue.name = value; } }
+        public string tag { get { return gameObjectValue.tag; } set { gameObjectValue.tag = value; } }
+        public bool CompareTag(string t) { return gameObjectValue.tag == t; }
+        public Component GetComponent(Type type) { return gameObjectValue.GetComponent(type); }
+        public T GetComponent<T>() { return gameObjectValue.GetComponent<T>(); }
+        public T GetComponentInChildren<T>(bool includeInactive = false) { return gameObjectValue.GetComponentInChildren<T>(includeInactive); }
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return gameObjectValue.GetComponentsInChildren<T>(includeInactive); }
+        public T GetComponentInParent<T>() { return gameObjectValue.GetComponentInParent<T>(); }
+        public T[] GetComponents<T>() { return gameObjectValue.GetComponents<T>(); }
+        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { gameObjectValue.SendMessage(methodName, value, options); }
+        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { gameObjectValue.BroadcastMessage(methodName, value, options); }
+    }
+
+    public class Behaviour : Component
+    {
+        internal bool enabledValue = true;
+        public bool enabled
+        {
+            get { return enabledValue; }
+            set
+            {
+                if (enabledValue == value) return;
+                enabledValue = value;
+                if (this is MonoBehaviour mb && gameObject.activeInHierarchy && !destroyed)
+                {
+                    Engine.EnsureAwake(mb);
+                    Engine.Call(mb, value ? "OnEnable" : "OnDisable");
+                }
+            }
+        }
+        public bool isActiveAndEnabled { get { return enabledValue && gameObject.activeInHierarchy; } }
+    }
+
+    public class MonoBehaviour : Behaviour
+    {
+        internal bool awoken, started;
+        internal readonly List<Coroutine> coroutines = new List<Coroutine>();
+        public bool useGUILayout = true;
+
+        public Coroutine StartCoroutine(IEnumerator routine)
+        {
+            var co = new Coroutine(this, routine);
+            coroutines.Add(co);
+            Engine.Step(co);
+            return co;
+        }
+        public Coroutine StartCoroutine(string methodName, object value = null)
+        {
+            MethodInfo m = Engine.FindMethods(GetType(), methodName).FirstOrDefault();
+            return StartCoroutine((IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value }));
+        }
+        public void StopCoroutine(Coroutine co) { if (co != null) { co.done = true; coroutines.Remove(co); } }
+        public void StopCoroutine(IEnumerator routine) { foreach (Coroutine co in coroutines.Where(c => c.Root == routine).ToList()) StopCoroutine(co); }
+        public void StopCoroutine(string methodName) { foreach (Coroutine co in coroutines.Where(c => c.Root?.GetType().Name.Contains("<" + methodName + ">") == true).ToList()) StopCoroutine(co); }
+        public void StopAllCoroutines() { foreach (Coroutine co in coroutines) co.done = true; coroutines.Clear(); }
+
+        public void Invoke(string methodName, float time) { StartCoroutine(InvokeLater(methodName, time, -1f)); }
+        public void InvokeRepeating(string methodName, float time, float repeatRate) { StartCoroutine(InvokeLater(methodName, time, repeatRate)); }
+        public void CancelInvoke() { foreach (Coroutine co in coroutines.Where(c => c.invokeName != null).ToList()) StopCoroutine(co); }
+        public void CancelInvoke(string methodName) { foreach (Coroutine co in coroutines.Where(c => c.invokeName == methodName).ToList()) StopCoroutine(co); }
+        public bool IsInvoking(string methodName) { return coroutines.Any(c => c.invokeName == methodName && !c.done); }
+        IEnumerator InvokeLater(string methodName, float time, float repeat)
+        {
+            coroutines[coroutines.Count - 1].invokeName = methodName;
+            yield return new WaitForSeconds(time);
+            do { Engine.Call(this, methodName); if (repeat >= 0f) yield return new WaitForSeconds(repeat); } while (repeat >= 0f);
+        }
+        public static void print(object message) { Debug.Log(message); }
+    }
+
+    public class YieldInstruction { }
+    public class Coroutine : YieldInstruction
+    {
+        internal readonly MonoBehaviour owner;
+        internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+        internal object waitingFor;
+        internal bool done;
+        internal string invokeName;
+        internal IEnumerator Root;
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; Root = routine; stack.Push(routine); }
+    }
+    public class WaitForSeconds : YieldInstruction
+    {
+        internal readonly float seconds;
+        internal float until = -1f;
+        public WaitForSeconds(float seconds) { this.seconds = seconds; }
+    }
+    public class WaitForSecondsRealtime : WaitForSeconds { public WaitForSecondsRealtime(float time) : base(time) { } }
+    public class WaitForEndOfFrame : YieldInstruction { }
+    public class WaitForFixedUpdate : YieldInstruction { }
+    public abstract class CustomYieldInstruction : IEnumerator
+    {
+        public abstract bool keepWaiting { get; }
+        public object Current { get { return null; } }
+        public bool MoveNext() { return keepWaiting; }
+        public void Reset() { }
+    }
+    public sealed class WaitUntil : CustomYieldInstruction
+    {
+        readonly Func<bool> predicate;
+        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
+        public override bool keepWaiting { get { return !predicate(); } }
+    }
+    public sealed class WaitWhile : CustomYieldInstruction
+    {
+        readonly Func<bool> predicate;
+        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
+        public override bool keepWaiting { get { return predicate(); } }
+    }
+    public class AsyncOperation : YieldInstruction
+    {
+        public virtual bool isDone { get; internal set; }
+        public float progress { get { return isDone ? 1f : 0f; } }
+    }
+}
