@@ -16,8 +16,13 @@ public abstract class World : IDisposable
     static readonly object started = Start(out GameServer);
     static int nextId;
 
+    /// <summary>The engine log of the running test, shown when a step is not reached.</summary>
+    public static readonly System.Collections.Generic.List<string> Log = new System.Collections.Generic.List<string>();
+    public static string LastLog() { return string.Join("\n", Log.GetRange(System.Math.Max(0, Log.Count - 20), System.Math.Min(20, Log.Count))); }
+
     static object Start(out StandIn.GameServerStandIn gameServer)
     {
+        UnityEngine.Debug.Logged += (type, message) => Log.Add(type + ": " + message);
         int gamePort = FreePort(), photonPort = FreePort();
         Environment.SetEnvironmentVariable("GAME_SERVER", "127.0.0.1:" + gamePort);
         Environment.SetEnvironmentVariable("PHOTON_SERVER", "127.0.0.1");
@@ -39,6 +44,7 @@ public abstract class World : IDisposable
     protected World()
     {
         Engine.Clear();
+        Log.Clear();
         string data = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("GAME_DATA_PATH", data);
         Scenes.Register();
@@ -49,12 +55,53 @@ public abstract class World : IDisposable
     /// <summary>A login id no other test has used.</summary>
     protected static string NewId() { return "t" + Environment.ProcessId % 10000 + "x" + (++nextId); }
 
-    protected static void Run(Func<bool> until, string what, int frames = 900)
+    protected static void Run(Func<bool> until, string what, int frames = 3000)
     {
-        Assert.True(Engine.RunUntil(until, frames), "not reached: " + what);
+        Assert.True(Engine.RunUntil(until, frames), "not reached: " + what + "\n" + LastLog());
     }
 
-    protected static T Get<T>(object target, string field)
+    protected static T Get<T>(object target, string field) { return Reflect.Get<T>(target, field); }
+}
+
+/// <summary>What a player does on the screen, through the game's own objects.</summary>
+public static class Play
+{
+    public static Popup[] Popups() { return UnityEngine.Object.FindObjectsOfType<Popup>(); }
+    public static string Text(Popup p) { return Reflect.Get<UnityEngine.UI.Text>(p, "_popupText").text; }
+
+    /// <summary>Waits for an open popup of type T whose text holds the words, and returns it once it takes input.</summary>
+    public static T WaitPopup<T>(string words = "") where T : Popup
+    {
+        T found = null;
+        Assert.True(Engine.RunUntil(() =>
+        {
+            found = System.Linq.Enumerable.FirstOrDefault(System.Linq.Enumerable.OfType<T>(Popups()), p => !p.IsClose() && Text(p).Contains(words));
+            return found != null && Reflect.Get<object>(found, "_currentMode").ToString() == "Main";
+        }, 3000), "no popup with: " + words + "\n" + World.LastLog());
+        return found;
+    }
+
+    /// <summary>Boots the game into the login scene, ready for input.</summary>
+    public static LoginScene BootToLogin()
+    {
+        Scenes.Boot();
+        LoginScene login = null;
+        Assert.True(Engine.RunUntil(() => (login = UnityEngine.Object.FindObjectOfType<LoginScene>()) != null
+            && Reflect.Get<StateMachine<LoginScene.State>>(login, "_state").CurrentState == LoginScene.State.Main, 5000), "login scene not ready\n" + World.LastLog());
+        return login;
+    }
+
+    public static void Login(LoginScene login, string id, string pw)
+    {
+        Reflect.Get<UnityEngine.UI.InputField>(login, "_idInputField").text = id;
+        Reflect.Get<UnityEngine.UI.InputField>(login, "_pwInputField").text = pw;
+        login.ButtonLogin();
+    }
+}
+
+public static class Reflect
+{
+    public static T Get<T>(object target, string field)
     {
         for (Type t = target.GetType(); t != null; t = t.BaseType)
         {

@@ -78,6 +78,7 @@ public static class PhotonNetwork
     static void Lost()
     {
         conn = null;
+        local.Clear();
         bool wasInRoom = inRoom, wasInLobby = inLobby;
         LeftRoomState();
         inLobby = lobbyRequested = joining = false;

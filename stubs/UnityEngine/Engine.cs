@@ -88,10 +88,11 @@ namespace UnityEngine
 
         public static void Frames(int count) { for (int i = 0; i < count; i++) Frame(); }
 
-        /// <summary>Runs frames until the condition holds or the frame count runs out; true when it held.</summary>
+        /// <summary>Runs frames until the condition holds or the frame count runs out; true when it held.
+        /// Each frame waits a millisecond of real time, so answers from the servers can arrive.</summary>
         public static bool RunUntil(Func<bool> condition, int maxFrames = 600)
         {
-            for (int i = 0; i < maxFrames; i++) { if (condition()) return true; Frame(); }
+            for (int i = 0; i < maxFrames; i++) { if (condition()) return true; Frame(); System.Threading.Thread.Sleep(1); }
             return condition();
         }
 
@@ -259,7 +260,7 @@ namespace UnityEngine
         /// <summary>What a scene file would fill: a blank placeholder for each null engine-object field.</summary>
         internal static void FillPlaceholders(Component c)
         {
-            if (fillDepth > 4) return;
+            if (fillDepth > 4 || c.GetType().Assembly == typeof(Engine).Assembly) return;
             fillDepth++;
             try
             {
@@ -291,6 +292,7 @@ namespace UnityEngine
 
         static Object Placeholder(Component owner, Type type, string fieldName)
         {
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(type.TypeHandle);
             if (typeof(Component).IsAssignableFrom(type) && (ownObjectTypes.Contains(type) || type == typeof(CharacterController) || type == typeof(Rigidbody)))
                 return owner.gameObject.GetComponent(type) ?? owner.gameObject.AddComponent(type);
             if (!typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject))

@@ -1,0 +1,62 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class LoginTests : World
+{
+    [Fact]
+    public void NewIdIsCreatedNamedAndTakenToTheRoomScene()
+    {
+        string id = NewId();
+        LoginScene login = Play.BootToLogin();
+        Play.Login(login, id, "secret1");
+
+        Play.WaitPopup<Popup>("IDの新規作成").ButtonPushOK();
+        PopupChangeNickName nick = Play.WaitPopup<PopupChangeNickName>();
+        Get<UnityEngine.UI.InputField>(nick, "_inputField").text = "Tama";
+        nick.ButtonPushYES();
+
+        Run(() => Engine.CurrentScene == "room", "room scene");
+        Assert.Equal("Tama", UserDataManager.GetCurrentUserData().nickname);
+        Assert.Equal(id, UserDataManager.GetCurrentUserData().player_id);
+        Assert.Equal("Tama", GameServer.GetUser(id).nickname);
+        Assert.Equal(id, SaveDataManager.GetCurrentSaveData().LoginID);
+        Assert.Equal("secret1", SaveDataManager.GetCurrentSaveData().LoginPW);
+    }
+
+    [Fact]
+    public void KnownIdLogsInAndWrongPasswordCanBeRetried()
+    {
+        string id = NewId();
+        LoginScene login = Play.BootToLogin();
+        Play.Login(login, id, "rightpw");
+        Play.WaitPopup<Popup>("IDの新規作成").ButtonPushOK();
+        Play.WaitPopup<PopupChangeNickName>().ButtonPushNO();
+        Run(() => Engine.CurrentScene == "room", "room scene");
+
+        Engine.Clear();
+        Scenes.Register();
+        login = Play.BootToLogin();
+        Assert.Equal(id, Get<UnityEngine.UI.InputField>(login, "_idInputField").text);
+        Play.Login(login, id, "wrongpw");
+        Play.WaitPopup<Popup>("認証エラー").ButtonPushOK();
+        Assert.Equal("login", Engine.CurrentScene);
+
+        Play.Login(login, id, "rightpw");
+        Run(() => Engine.CurrentScene == "room", "room scene after retry");
+        Assert.DoesNotContain(Play.Popups(), p => Play.Text(p).Contains("IDの新規作成"));
+        Assert.Equal(id, UserDataManager.GetCurrentUserData().player_id);
+    }
+
+    [Fact]
+    public void ShortIdIsRefusedWithoutAskingTheServer()
+    {
+        string id = "ab";
+        LoginScene login = Play.BootToLogin();
+        Play.Login(login, id, "secret1");
+        Play.WaitPopup<Popup>("IDの\n文字数を確認");
+        Assert.False(NetworkManager.Instance.IsBusy);
+        Assert.Null(GameServer.GetUser(id));
+        Assert.Equal(LoginScene.State.Main, Get<StateMachine<LoginScene.State>>(login, "_state").CurrentState);
+    }
+}
