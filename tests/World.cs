@@ -91,6 +91,19 @@ public static class Play
         return login;
     }
 
+    /// <summary>Boots, creates a new account (keeping the nickname the server gave) and waits until the
+    /// lobby has joined Photon and the chat channel.</summary>
+    public static RoomScene EnterLobby(string id)
+    {
+        Login(BootToLogin(), id, "secret1");
+        WaitPopup<Popup>("IDの新規作成").ButtonPushOK();
+        WaitPopup<PopupChangeNickName>().ButtonPushNO();
+        RoomScene room = null;
+        Assert.True(Engine.RunUntil(() => (room = RoomScene.Instance) != null && room.IsMainState() && !PhotonNetworkManager.IsBusy(), 5000),
+            "lobby not ready\n" + World.LastLog());
+        return room;
+    }
+
     public static void Login(LoginScene login, string id, string pw)
     {
         Reflect.Get<UnityEngine.UI.InputField>(login, "_idInputField").text = id;
