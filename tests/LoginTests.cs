@@ -59,4 +59,42 @@ public class LoginTests : World
         Assert.Null(GameServer.GetUser(id));
         Assert.Equal(LoginScene.State.Main, Get<StateMachine<LoginScene.State>>(login, "_state").CurrentState);
     }
+
+    [Fact]
+    public void NewerServerVersionOffersTheAppPage()
+    {
+        GameServer.Settings.currentVersion = "1.0.5";
+        try
+        {
+            Play.BootToLogin();
+            Play.WaitPopup<Popup>("最新バージョンではありません").ButtonPushYES();
+            Assert.Contains(NetworkManager.GetAppURL(), Application.openedURLs);
+        }
+        finally { GameServer.Settings.currentVersion = "1.0.4"; }
+    }
+
+    [Fact]
+    public void ShareHandsTheTextAndCardImageToTheShareSheet()
+    {
+        LoginScene login = Play.BootToLogin();
+        login.ButtonShare();
+        Assert.Contains(NetworkManager.GetAppURL(), SWorker.SocialWorker.LastMessage);
+        Assert.True(System.IO.File.Exists(SWorker.SocialWorker.LastImagePath));
+        Assert.StartsWith(Application.persistentDataPath, SWorker.SocialWorker.LastImagePath);
+    }
+
+    [Fact]
+    public void DroppedConnectionReturnsToLoginWithItsPopup()
+    {
+        Play.EnterLobby(NewId());
+        int port = int.Parse(System.Environment.GetEnvironmentVariable("PHOTON_PORT"));
+        PhotonStandIn.PhotonServer.Stop();
+        try
+        {
+            Run(() => Engine.CurrentScene == "login", "back to login");
+            Play.WaitPopup<Popup>("サーバーとの接続が切れました");
+            Assert.False(PhotonNetwork.connected);
+        }
+        finally { PhotonStandIn.PhotonServer.Start(port); }
+    }
 }

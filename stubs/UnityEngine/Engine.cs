@@ -44,6 +44,7 @@ namespace UnityEngine
             Time.Reset();
             Input.Reset();
             Application.targetFrameRate = -1;
+            Application.openedURLs.Clear();
         }
 
         public static void LoadScene(string name)
