@@ -34,6 +34,9 @@ namespace UnityEngine
 
         public static void RegisterScene(string name, Action build) { scenes[name] = build; }
 
+        /// <summary>A prefab asset host/ builds for a serialized field: never in the world, copied by Instantiate.</summary>
+        public static GameObject Prefab(string name) { return new GameObject(name) { isAsset = true }; }
+
         /// <summary>Destroys every object and resets time: the world as before the first scene.</summary>
         public static void Clear()
         {
