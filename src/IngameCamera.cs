@@ -106,8 +106,9 @@ public class IngameCamera : SingletonMonoBehaviour<IngameCamera> {
 
 			Vector3 t_term = _shakePos - transform.position;
 			// Shake applies only while the camera is within _shakeLength of the source, weaker
-			// with distance: at half the length, half the power.
-			if (t_term.magnitude < _shakeLength) {
+			// with distance: at half the length, half the power. A length of 0 shakes at full
+			// power wherever the camera is.
+			if (t_term.magnitude < _shakeLength || _shakeLength == 0) {
 				float power = 1.0f;
 				float magni = _shakeLength;
 				// At zero distance or zero length the power stays at 1 rather than dividing by

@@ -39,9 +39,9 @@ public class IngameObject : MonoBehaviour {
 		// 各コンポーネントを精度落としながら64ビットに16ビットづつで保持して送る
 		public void Serialize(short x,short y,short z,short angle) {
 			_data = 0;
-			_data += x;
-			_data += ((long)y << 16);
-			_data += ((long)z << 32);
+			_data += (ushort)x;
+			_data += ((long)(ushort)y << 16);
+			_data += ((long)(ushort)z << 32);
 			_data += ((long)angle << 48);
 		}
 		public void Serialize(Vector3 pos,float angle) {

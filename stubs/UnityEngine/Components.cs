@@ -11,6 +11,8 @@ namespace UnityEngine
 {
     public class Collider : Component
     {
+        internal static readonly List<Collider> made = new List<Collider>();
+        public Collider() { made.Add(this); }
         public bool enabled = true;
         public bool isTrigger;
         public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
@@ -138,25 +140,21 @@ namespace UnityEngine
 
         internal static List<Collider> All()
         {
-            var list = new List<Collider>();
-            foreach (GameObject go in Engine.objects.ToArray())
-                if (!go.destroyed && go.activeInHierarchy)
-                    foreach (Component c in go.components) if (c is Collider col && col.Live) list.Add(col);
-            return list;
+            Collider.made.RemoveAll(c => c.destroyed);
+            return Collider.made.Where(c => c.Live).ToList();
         }
 
         /// <summary>One fixed step: bodies move by their velocity, then trigger overlaps are sent.</summary>
         internal static void Simulate()
         {
             float dt = Time.deltaTime;
-            foreach (GameObject go in Engine.objects.ToArray())
-                if (!go.destroyed && go.activeInHierarchy)
-                    foreach (Component c in go.components.ToArray())
-                        if (c is Rigidbody rb && !rb.isKinematic && !rb.destroyed)
-                        {
-                            if (rb.useGravity) rb.velocity += gravity * dt;
-                            if (rb.velocity != Vector3.zero) rb.transform.position += rb.velocity * dt;
-                        }
+            foreach (GameObject go in Engine.objects)
+                foreach (Component c in go.components)
+                    if (c is Rigidbody rb && !rb.isKinematic && !rb.destroyed && go.activeInHierarchy)
+                    {
+                        if (rb.useGravity) rb.velocity += gravity * dt;
+                        if (rb.velocity != Vector3.zero) rb.transform.position += rb.velocity * dt;
+                    }
 
             List<Collider> all = All();
             var now = new HashSet<(Collider, Collider)>();

@@ -105,7 +105,7 @@ namespace UnityEngine
             var list = new List<MonoBehaviour>();
             foreach (GameObject go in objects.ToArray())
             {
-                if (go.destroyed || !go.activeInHierarchy) continue;
+                if (go.destroyed || go.components.Count < 2 || !go.activeInHierarchy) continue; // a bare Transform runs nothing
                 foreach (Component c in go.components.ToArray())
                     if (c is MonoBehaviour mb && !mb.destroyed && mb.enabledValue) list.Add(mb);
             }
@@ -117,7 +117,7 @@ namespace UnityEngine
         {
             foreach (GameObject go in objects.ToArray())
             {
-                if (go.destroyed || !go.activeInHierarchy) continue;
+                if (go.destroyed || go.components.Count < 2 || !go.activeInHierarchy) continue;
                 foreach (Component c in go.components.ToArray())
                     if (c is MonoBehaviour mb && !mb.destroyed)
                         foreach (Coroutine co in mb.coroutines.ToArray())

@@ -1,0 +1,197 @@
+// The match between the game's own client and a second, engine-free client (Rival) that sends the
+// RPCs a real client's managers would.
+using System.Collections.Generic;
+using System.Linq;
+using Belveren;
+using ExitGames.Client.Photon;
+using PhotonStandIn;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+public class InGameTests : World
+{
+    [Fact]
+    public void EachMemberIsSpawnedFromItsPropertiesAndANewcomerIsSyncedBothWays()
+    {
+        Player me = Match.Create("arena");
+        using (var rival = new Rival("Mike", "mike1", rate: 1620, wins: 3, losses: 2))
+        {
+            Player other = rival.Spawned();
+            Assert.True(me.IsMine());
+            Assert.False(other.IsMine());
+            Assert.Equal(PlayerCharacter.eCharacterType.SenshaKuroneko, other.GetCharacterType());
+            Assert.Equal(new[] { 3u, 2u }, new[] { other.GetKill(), other.GetDead() });
+            PlayerUI plate = Get<PlayerUI>(other, "_playerUI");
+            Run(() => Get<Text>(plate, "_playerName").text == "Mike", "the newcomer's name plate");
+            Assert.Equal("@mike1", Get<Text>(plate, "_playerLoginID").text);
+            Assert.Equal("RATE 1620", Get<Text>(plate, "_playerRate").text);
+            Assert.Equal("RATE " + UserDataManager.GetCurrentUserData().rate, Get<Text>(Get<PlayerUI>(me, "_playerUI"), "_playerRate").text);
+            Assert.Contains("[Mike@mike1]が入場しました。", Match.BottomInfo());
+
+            object[] mine = rival.Wait("RPCJoinSync");
+            Assert.Equal(me.GetPhotonPlayerID(), mine[0]);
+            Assert.Equal(me.transform.position, Rival.At(mine[1]));
+            Assert.Equal(new object[] { UserDataManager.GetCurrentUserData().rate, (short)1000, (short)1000 }, mine.Skip(2).Take(3));
+
+            rival.Send(PlayerManager.Instance, "RPCJoinSync", rival.Actor, Rival.Pos(new Vector3(5f, 0f, 6f), 90f), (short)1620, (short)1150, (short)900, 3, 2, 1.2f, 4.4f, (short)2, false);
+            Run(() => other.GetHP() == 900, "the newcomer's state");
+            Assert.Equal(new Vector3(5f, 0f, 6f), other.transform.position);
+            Assert.Equal(90f, other.transform.eulerAngles.y, 3);
+            Assert.Equal(new[] { 1150, 2 }, new[] { other.GetMaxHP(), other.GetKillCount() });
+            Assert.Equal(4.4f, other.GetMoveSpeed());
+            Assert.False(other.IsOnSafetyZone());
+        }
+    }
+
+    [Fact]
+    public void SticksMoveAlongTheCameraAndTurnItJumpAndBoostAndMovesReachTheOtherClient()
+    {
+        Player me = Match.Create("arena");
+        using (var rival = new Rival("Mike", "mike1"))
+        {
+            Player other = rival.Spawned();
+            Vector3 start = me.transform.position;
+            Match.Drag("_inputHandler", Vector2.up);
+            Engine.Frames(30);
+            Match.Release("_inputHandler");
+            Engine.Frames(2);
+            Vector3 walked = me.transform.position - start;
+            Assert.InRange(walked.z, 3.8f, 4f); // a second at full tilt (4 a second), the camera looking along +z
+            Assert.Equal(0f, walked.x, 3);
+            rival.Wait("RPCUpdateTransform", a => (Rival.At(a[1]) - me.transform.position).magnitude < 0.02f);
+
+            Match.Drag("_inputHandlerSub", Vector2.right);
+            Engine.Frames(15);
+            Match.Release("_inputHandlerSub");
+            Engine.Frames(15);
+            Vector3 front = IngameCamera.Instance.GetFront();
+            Assert.True(front.x > 0.8f, "the camera turned to look along +x: " + front);
+            start = me.transform.position;
+            Match.Drag("_inputHandler", Vector2.up);
+            Engine.Frames(15);
+            Match.Release("_inputHandler");
+            Vector3 along = (me.transform.position - start).normalized, flat = new Vector3(front.x, 0f, front.z).normalized;
+            Assert.True(Vector3.Dot(along, flat) > 0.99f, "walked along the camera: " + along + " " + flat);
+
+            float top = 0f;
+            MainGameInput.Instance.OnPushJumpButton();
+            Assert.True(Engine.RunUntil(() => { top = Mathf.Max(top, me.transform.position.y); return top > 0f && me.IsGround(); }, 120), "landed");
+            Assert.True(top > 1f, "jumped to " + top);
+            rival.Wait("RPCJump");
+            Assert.Equal(0f, Rival.At(rival.Wait("RPCJumpEnd")[1]).y, 1);
+
+            MainGameInput.Instance.OnPushTurboButton();
+            rival.Wait("RPCSetEnableTurbo");
+            start = me.transform.position;
+            Match.Drag("_inputHandler", Vector2.up);
+            Engine.Frames(30);
+            Assert.InRange((me.transform.position - start).magnitude, 7.2f, 8f); // twice the speed
+            Assert.Equal(4f, Get<ISecureValue<float>>(me, "_currentTurboTime").Value, 1);
+            MainGameInput.Instance.OnReleaseTurboButton();
+            Match.Release("_inputHandler");
+            rival.Wait("RPCSetDisableTurbo");
+            Engine.Frames(30);
+            Assert.Equal(5f, Get<ISecureValue<float>>(me, "_currentTurboTime").Value, 1);
+
+            rival.Send(PlayerManager.Instance, "RPCUpdateTransform", rival.Actor, Rival.Pos(new Vector3(-2f, 0f, 3f), 45f));
+            Run(() => other.transform.position == new Vector3(-2f, 0f, 3f), "the other client's move");
+        }
+    }
+}
+
+/// <summary>The match as the game's own client plays it.</summary>
+public static class Match
+{
+    /// <summary>Logs in a new id, creates a room from the lobby (RoomScene's create popup) and waits until
+    /// the match scene has spawned the player.</summary>
+    public static Player Create(string room)
+    {
+        RoomScene lobby = Play.EnterLobby("g" + System.Guid.NewGuid().ToString("N").Substring(0, 8));
+        lobby.OnPushButtonCreateRoom();
+        PopupCreateRoom popup = Play.WaitPopup<PopupCreateRoom>();
+        Reflect.Get<InputField>(popup, "_roomNameInputField").text = room;
+        popup.ButtonPushYES();
+        Player me = null;
+        Assert.True(Engine.RunUntil(() => Engine.CurrentScene == "inGame" && (me = InGameObjectManager.GetMyPlayer()) != null, 3000),
+            "no player in the match\n" + World.LastLog());
+        return me;
+    }
+
+    /// <summary>Drags a stick ("_inputHandler" left, "_inputHandlerSub" right) fully toward dir.</summary>
+    public static void Drag(string stick, Vector2 dir)
+    {
+        GameObject bg = Reflect.Get<GameObject>(MainGameInput.Instance, stick == "_inputHandler" ? "_stickBG" : "_subStickBG");
+        Handler(stick).OnDrag(new PointerEventData { position = (Vector2)bg.transform.position + dir.normalized * 200f });
+    }
+
+    public static void Release(string stick) { Handler(stick).OnPointerUp(new PointerEventData()); }
+
+    static InputEventHandler Handler(string stick) { return Reflect.Get<InputEventHandler>(MainGameInput.Instance, stick); }
+
+    public static string BottomInfo() { return Reflect.Get<Text>(IngameBottomInfo.Instance, "_showText").text; }
+}
+
+/// <summary>A second client without the engine: it joins the game's room and sends the RPCs a real
+/// client's managers would, to the same scene PhotonViews.</summary>
+public sealed class Rival : System.IDisposable
+{
+    public readonly PhotonConnection Conn = new PhotonConnection();
+    public readonly short Actor;
+    readonly List<object[]> received = new List<object[]>();
+
+    public Rival(string name, string id, short rate = 1500, int wins = 0, int losses = 0, string room = null)
+    {
+        Assert.True(Conn.Connect());
+        Conn.JoinRoom(room ?? RoomScene.GetCurrentRoomName(), new Hashtable { { "l", id }, { "n", name }, { "c", (short)1 }, { "r", rate }, { "w", wins }, { "m", losses } });
+        object[] joined = Conn.WaitFor("joinedRoom");
+        Assert.NotNull(joined);
+        Actor = (short)(int)joined[3];
+    }
+
+    /// <summary>This client's player as the game spawned it.</summary>
+    public Player Spawned()
+    {
+        Player p = null;
+        Assert.True(Engine.RunUntil(() => (p = InGameObjectManager.GetPlayerFromPhotonPlayerID(Actor)) != null, 600), "the rival was not spawned");
+        return p;
+    }
+
+    /// <summary>An RPC to the others, on the PhotonView of that manager.</summary>
+    public void Send(Component manager, string method, params object[] args)
+    {
+        Conn.SendRpc(Reflect.Get<PhotonView>(manager, "_photonView").viewID, method, args, RpcTarget.Others);
+    }
+
+    /// <summary>Runs frames until that RPC (with arguments that match) arrives; returns its arguments,
+    /// dropping it and what came before.</summary>
+    public object[] Wait(string method, System.Func<object[], bool> match = null)
+    {
+        int at = -1;
+        Assert.True(Engine.RunUntil(() =>
+        {
+            while (Conn.TryReceive(out object[] m)) received.Add(m);
+            return (at = received.FindIndex(m => (string)m[0] == "rpc" && (string)m[3] == method && (match == null || match((object[])m[4])))) >= 0;
+        }, 600), "no " + method + " reached the rival\n" + World.LastLog());
+        object[] args = (object[])received[at][4];
+        received.RemoveRange(0, at + 1);
+        return args;
+    }
+
+    public static long Pos(Vector3 p, float angle = 0f)
+    {
+        var s = new IngameObject.TransformParamSerializer();
+        s.Serialize(p, angle);
+        return s._data;
+    }
+
+    public static Vector3 At(object data)
+    {
+        var s = new IngameObject.TransformParamSerializer();
+        s.Serialize((ulong)(long)data);
+        return s.GetPos();
+    }
+
+    public void Dispose() { Conn.Dispose(); }
+}
