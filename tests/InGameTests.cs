@@ -99,6 +99,108 @@ public class InGameTests : World
             Run(() => other.transform.position == new Vector3(-2f, 0f, 3f), "the other client's move");
         }
     }
+
+    [Fact]
+    public void FiringCostsAmmoThatRechargesHitsDamageOnTheVictimsClientAndAnExItemFiresThroughShotManager()
+    {
+        Player me = Match.Create("arena");
+        using (var rival = new Rival("Mike", "mike1"))
+        {
+            Player other = rival.Spawned();
+            MainGameInput.Instance.OnPushFireButton();
+            Assert.Equal(4, Get<ISecureValue<int>>(me, "_currentAttackCount").Value); // not in the safe zone
+            Match.WalkTo(me, new Vector3(6f, 0f, -6f));
+            rival.Wait("RPCSetDisableSafezone");
+
+            MainGameInput.Instance.OnPushFireButton();
+            Assert.Equal(3, Get<ISecureValue<int>>(me, "_currentAttackCount").Value);
+            Engine.Frames(1);
+            Assert.Equal("3", Get<Text>(MainGameInput.Instance, "_attackCount").text);
+            object[] shot = rival.Wait("RPCShoot");
+            Assert.Equal(new object[] { me.GetPhotonPlayerID(), (short)0, (short)ShotManager.eShotType.Normal }, shot.Take(3));
+            Assert.InRange((short)shot[5], 800, 1000);
+            Assert.Contains(Object.FindObjectsOfType<BaseShot>(), s => s.GetShotPlayerViewID() == me.GetPhotonPlayerID());
+            Engine.Frames(90);
+            Assert.Equal(4, Get<ISecureValue<int>>(me, "_currentAttackCount").Value);
+
+            // The rival, out of its own safe zone, fires at me from 5 ahead; my client takes the hit.
+            rival.Send(PlayerManager.Instance, "RPCSetDisableSafezone", rival.Actor);
+            Vector3 from = new Vector3(6f, 1f, -1f);
+            rival.Send(PlayerManager.Instance, "RPCShoot", rival.Actor, (short)7, (short)ShotManager.eShotType.Normal, Rival.Pos(from, 180f), Rival.Pos(from + Vector3.down, 180f), (short)900);
+            Vector3 calm = Vector3.zero;
+            bool shook = false;
+            Run(() => { shook |= calm != Vector3.zero && Match.CameraOffset(me) != calm; calm = Match.CameraOffset(me); return me.GetHP() < 1000; }, "the hit");
+            Assert.Equal(100, me.GetHP());
+            Assert.Equal(new object[] { me.GetPhotonPlayerID(), (short)1000, (short)100, (short)900 }, rival.Wait("RPCSyncHPAndDamage"));
+            Assert.Equal(new object[] { rival.Actor, (short)7, (short)ShotManager.eShotType.Normal }, rival.Wait("RPCDisableShot"));
+            Engine.Frames(2);
+            Assert.Contains(("900", me.transform.position + Vector3.up), Match.Numbers());
+            Assert.True(shook || Match.CameraOffset(me) != calm, "the camera shook");
+            Assert.Equal(rival.Actor, me.GetLastAttackerPhotonPlayerID());
+
+            // The rival's client took a hit from my shot: its HP and the number show here.
+            rival.Send(PlayerManager.Instance, "RPCSyncHPAndDamage", rival.Actor, (short)1000, (short)150, (short)850);
+            Run(() => other.GetHP() == 150, "the rival's damage");
+            Engine.Frames(1);
+            Assert.Contains(Match.Numbers(), n => n.text == "850");
+
+            // An EX weapon picked up from an item fires through ShotManager.
+            ItemManager.SpawnItemRequest(ItemManager.eItemType.ExAttackTripleRocket, me.transform.position);
+            Run(() => me.GetCurrentExItem() == ItemManager.eItemType.ExAttackTripleRocket, "the EX item taken");
+            MainGameInput.Instance.OnPushExAttackButton();
+            for (int i = 0; i < 3; i++) Assert.Equal((short)ShotManager.eShotType.TripleRocket, rival.Wait("RPCShoot")[2]);
+            Assert.Equal(3, Object.FindObjectsOfType<BaseShot>().Count(s => Get<ShotManager.eShotType>(s, "_shotType") == ShotManager.eShotType.TripleRocket));
+            Assert.Equal(0, Get<ISecureValue<int>>(me, "_currentExAttackCount").Value);
+        }
+    }
+
+    [Fact]
+    public void AShotBreaksABoxTheMasterDropsItemsAPickupAppliesAndLateJoinersGetBoxesAndItemsUntilTheBoxComesBack()
+    {
+        Player me = Match.Create("arena");
+        ItemBox box = ItemBoxManager.Instance.transform.GetChild(0).GetComponent<ItemBox>(); // at (8, 0, 0)
+        using (var rival = new Rival("Mike", "mike1"))
+        {
+            rival.Spawned();
+            Assert.Empty((short[])rival.Wait("RPCSyncItem")[0]);
+            object[] boxes = rival.Wait("RPCSyncItemBox");
+            Assert.Equal(new short[] { 0, 1, 2, 3 }, boxes[0]);
+            Assert.Equal((short)box.GetItemBoxType(), ((short[])boxes[1])[0]);
+
+            // The box's first roll keeps a drop for any box type, and the first drop is a common item.
+            Random.InitState(Enumerable.Range(1, 99).First(seed => { Random.InitState(seed); return Random.value > 0.5f; }));
+            int drops = 1 + (int)box.GetItemBoxType();
+            rival.Send(PlayerManager.Instance, "RPCShoot", rival.Actor, (short)1, (short)ShotManager.eShotType.Normal, Rival.Pos(new Vector3(5f, 1f, 0.5f), 90f), Rival.Pos(new Vector3(5f, 0f, 0.5f), 90f), (short)2000);
+            Run(() => box.IsRespornWait(), "the box broke");
+            BaseItem[] dropped = Object.FindObjectsOfType<BaseItem>();
+            Assert.Equal(drops, dropped.Length);
+            Assert.Equal(dropped.Select(i => (short)i.ItemID), Enumerable.Range(0, drops).Select(_ => (short)rival.Wait("RPCRespawnItem")[0]).ToArray());
+            Assert.Equal((short)0, rival.Wait("RPCBreakItemBox")[0]);
+            BaseItem item = dropped[0];
+            ItemManager.eItemType type = item.GetItemType();
+            Assert.Equal(ItemInfo.eRare.Common, ItemManager.GetItemRare(type));
+
+            using (var late = new Rival("Late", "late1"))
+            {
+                late.Spawned();
+                object[] items = late.Wait("RPCSyncItem");
+                Assert.Equal(dropped.Select(i => (short)i.ItemID), (short[])items[0]);
+                Assert.Equal(dropped.Select(i => (short)i.GetItemType()), (short[])items[1]);
+                Assert.Equal(new short[] { 1, 2, 3 }, late.Wait("RPCSyncItemBox")[0]);
+            }
+
+            Match.WalkTo(me, item.transform.position);
+            Assert.Equal(new object[] { (short)item.ItemID, me.GetPhotonPlayerID() }, rival.Wait("RPCGetItem"));
+            Assert.False(item.gameObject.activeSelf);
+            Assert.Equal(1, me.GetItemCount(type));
+            Run(() => Get<Text>(IngameNotification.Instance, "_showText").text == ItemManager.GetItemNotificationString(type), "the notification");
+            Assert.Equal("x1", Get<Text>(Object.FindObjectOfType<IngameItemCount>(), "_text" + type).text);
+
+            Engine.Frames(90 * 30);
+            Assert.Equal(new object[] { (short)0, (short)box.GetItemBoxType() }, rival.Wait("RPCRespawnItemBox"));
+            Assert.False(box.IsRespornWait());
+        }
+    }
 }
 
 /// <summary>The match as the game's own client plays it.</summary>
@@ -127,6 +229,31 @@ public static class Match
     }
 
     public static void Release(string stick) { Handler(stick).OnPointerUp(new PointerEventData()); }
+
+    /// <summary>Walks with the left stick, along the camera, until the player stands there.</summary>
+    public static void WalkTo(Player me, Vector3 to)
+    {
+        Assert.True(Engine.RunUntil(() =>
+        {
+            Vector3 way = to - me.transform.position;
+            way.y = 0f;
+            if (way.magnitude < 0.15f) { Release("_inputHandler"); return true; }
+            Drag("_inputHandler", new Vector2(Vector3.Dot(way, IngameCamera.Instance.GetRight()), Vector3.Dot(way, IngameCamera.Instance.GetFront())));
+            return false;
+        }, 900), "did not get to " + to);
+        Engine.Frames(2);
+    }
+
+    /// <summary>Where the camera stands from the player it follows.</summary>
+    public static Vector3 CameraOffset(Player me) { return IngameCamera.Instance.transform.position - me.transform.position; }
+
+    /// <summary>The numbers drawn now (DrawNumberSprite), read from their digits' sprites, with where they pop.</summary>
+    public static List<(string text, Vector3 at)> Numbers()
+    {
+        return Object.FindObjectsOfType<DrawNumberSprite>().Select(d => (string.Concat(d.transform.Cast<Transform>()
+            .Where(t => t.name.StartsWith("NUM_") && t.gameObject.activeSelf).OrderByDescending(t => int.Parse(t.name.Substring(4)))
+            .Select(t => t.GetComponent<SpriteRenderer>().sprite.name.Replace("_numSprites", ""))), d.transform.position)).ToList();
+    }
 
     static InputEventHandler Handler(string stick) { return Reflect.Get<InputEventHandler>(MainGameInput.Instance, stick); }
 
