@@ -201,6 +201,111 @@ public class InGameTests : World
             Assert.False(box.IsRespornWait());
         }
     }
+
+    [Fact]
+    public void TheSafeZoneStopsFiringAndDamagePlaysItsMusicAndTurnsRedAfterAKill()
+    {
+        Player me = Match.Create("arena");
+        using (var rival = new Rival("Mike", "mike1"))
+        {
+            Player other = rival.Spawned();
+            Assert.True(me.IsOnSafetyZone());
+            Assert.Equal("m_AudioClipBGM" + (int)SoundManager.BGM_Type.InGameSafety, Match.Music());
+            MainGameInput.Instance.OnPushFireButton();
+            Assert.Equal(4, Get<ISecureValue<int>>(me, "_currentAttackCount").Value);
+            rival.Send(PlayerManager.Instance, "RPCSetDisableSafezone", rival.Actor);
+            Vector3 from = me.transform.position + new Vector3(0f, 1f, 1.5f);
+            rival.Send(PlayerManager.Instance, "RPCShoot", rival.Actor, (short)1, (short)ShotManager.eShotType.Normal, Rival.Pos(from, 180f), Rival.Pos(from, 180f), (short)900);
+            Engine.Frames(10);
+            Assert.Equal(1000, me.GetHP());
+
+            Match.WalkTo(me, new Vector3(6f, 0f, -6f));
+            Assert.False(me.IsOnSafetyZone());
+            rival.Wait("RPCSetDisableSafezone", a => (short)a[0] == me.GetPhotonPlayerID());
+            Run(() => Get<Text>(IngameNotification.Instance, "_showText").text == "安全地帯から退出しました。", "the notice");
+            Run(() => Match.Music() == "m_AudioClipBGM" + (int)SoundManager.BGM_Type.InGame, "the match music");
+
+            // The rival fires from inside its safe zone: no damage.
+            rival.Send(PlayerManager.Instance, "RPCSetEnableSafezone", rival.Actor);
+            from = new Vector3(6f, 1f, -1f);
+            rival.Send(PlayerManager.Instance, "RPCShoot", rival.Actor, (short)2, (short)ShotManager.eShotType.Normal, Rival.Pos(from, 180f), Rival.Pos(from, 180f), (short)900);
+            rival.Wait("RPCDisableShot");
+            Assert.Equal(1000, me.GetHP());
+
+            // My kill turns my zone red: it is solid now.
+            rival.Send(PlayerManager.Instance, "RPCDead", rival.Actor, me.GetPhotonPlayerID());
+            Run(() => other.IsDead(), "the rival's death");
+            Assert.True(Get<GameObject>(InGameScene.Instance, "_safezoneRed").activeSelf);
+            Assert.False(Get<GameObject>(InGameScene.Instance, "_safezoneBlue").activeSelf);
+            Match.WalkTo(me, new Vector3(6f, 0f, 0f));
+            Match.Drag("_inputHandler", new Vector2(-1f, 0f));
+            Engine.Frames(30);
+            Match.Release("_inputHandler");
+            Assert.InRange(me.transform.position.x, 4.49f, 4.6f);
+            Assert.False(me.IsOnSafetyZone());
+        }
+    }
+
+    [Fact]
+    public void KillsAndDeathsCountOnBothClientsTheGameOverShowsTheKillerAndContinueRespawns()
+    {
+        Player me = Match.Create("arena");
+        UserData mine = UserDataManager.GetCurrentUserData();
+        using (var rival = new Rival("Mike", "mike1"))
+        {
+            Player other = rival.Spawned();
+            Match.WalkTo(me, new Vector3(6f, 0f, -6f));
+            rival.Send(PlayerManager.Instance, "RPCDead", rival.Actor, me.GetPhotonPlayerID());
+            Run(() => other.IsDead(), "the rival's death");
+            Assert.Equal(new object[] { 1, (short)1516, (short)1484 }, new object[] { me.GetKillCount(), me.GetPlayerRate(), other.GetPlayerRate() });
+            Assert.Contains("[" + me.GetPlayerNameAndLoginID() + "] が [Mike@mike1] を倒した！", Match.BottomInfo());
+            Run(() => Get<Text>(IngameNotification.Instance, "_showText").text == "Mike@mike1 を倒した！", "the kill notice");
+            Run(() => World.GameServer.GetUser(mine.player_id).wincount == 1, "my win posted");
+            Assert.Equal(1516, World.GameServer.GetUser(mine.player_id).rate);
+
+            rival.Send(PlayerManager.Instance, "RPCRespawn", rival.Actor, Rival.Pos(new Vector3(6f, 0f, -1f)));
+            rival.Send(PlayerManager.Instance, "RPCSetDisableSafezone", rival.Actor);
+            Vector3 from = new Vector3(6f, 1f, -1f);
+            for (short shot = 1; shot <= 2; shot++)
+            {
+                rival.Send(PlayerManager.Instance, "RPCShoot", rival.Actor, shot, (short)ShotManager.eShotType.Normal, Rival.Pos(from, 180f), Rival.Pos(from, 180f), (short)900);
+                rival.Wait("RPCSyncHPAndDamage");
+            }
+            Assert.Equal(new object[] { me.GetPhotonPlayerID(), rival.Actor }, rival.Wait("RPCDead"));
+            Assert.True(me.IsDead());
+            Assert.Equal(new object[] { 0, 1, (short)1500, (short)1501 }, new object[] { me.GetKillCount(), other.GetKillCount(), me.GetPlayerRate(), other.GetPlayerRate() });
+            Assert.Contains("[Mike@mike1] が [" + me.GetPlayerNameAndLoginID() + "] を倒した！", Match.BottomInfo());
+            Engine.Frames(1);
+            string ranking = Get<Text>(Object.FindObjectOfType<IngameRanking>(), "_text").text;
+            Assert.StartsWith("#1     1KILL Mike@mike1\n#2     0KILL " + me.GetPlayerNameAndLoginID(), ranking);
+            Run(() => World.GameServer.GetUser(mine.player_id).losecount == 1, "my loss posted");
+            Assert.Equal(1500, World.GameServer.GetUser(mine.player_id).rate);
+
+            GameOver gameOver = Get<GameOver>(InGameScene.Instance, "_gameOver");
+            Run(() => gameOver.IsMainState() && gameOver.gameObject.activeSelf, "the game-over screen");
+            Assert.Equal("Mike@mike1", Get<Text>(gameOver, "_playerName").text);
+            Assert.True(Get<Text>(gameOver, "_taosareMashita").gameObject.activeSelf);
+            Assert.False(Get<Text>(gameOver, "_jimetuShimasita").gameObject.activeSelf);
+            Assert.Equal("最終記録 1位 1KILL", Get<Text>(gameOver, "_result").text);
+            Assert.True(System.IO.File.Exists(SimpleScreenShot.GetScreenShotPath()));
+            gameOver.OnPushGameShare();
+            Assert.Contains("1位 1KILLでゲームオーバー。", SWorker.SocialWorker.LastMessage);
+            Assert.Equal(SimpleScreenShot.GetScreenShotPath(), SWorker.SocialWorker.LastImagePath);
+            gameOver.OnPushCharacterImage();
+            PopupPlayerInfo info = Play.WaitPopup<PopupPlayerInfo>();
+            Assert.Equal("Mike@mike1", Get<Text>(info, "_textPlayerName").text);
+            Assert.StartsWith("RATE 1501\nKILL 1\nDEAD 1", Get<Text>(info, "_textPlayerInfo").text);
+            info.ButtonPushOK();
+
+            Match.Continue(true);
+            Assert.Equal(me.GetPhotonPlayerID(), rival.Wait("RPCRespawn")[0]);
+            Assert.False(me.IsDead());
+            Assert.Equal(1000, me.GetHP());
+            Assert.Equal(0, AdMobManager.Instance.InterstitialsOpened); // the master sees none
+            Assert.True(Get<GameObject>(InGameScene.Instance, "_safezoneBlue").activeSelf);
+            Run(() => !gameOver.gameObject.activeSelf, "the game-over screen closed");
+        }
+    }
 }
 
 /// <summary>The match as the game's own client plays it.</summary>
@@ -243,6 +348,23 @@ public static class Match
         }, 900), "did not get to " + to);
         Engine.Frames(2);
     }
+
+    /// <summary>Presses Continue on the game-over screen, the 1-in-3 interstitial roll coming up as asked.</summary>
+    public static void Continue(bool rollsAnAd)
+    {
+        // OnPushContinue draws the respawn point (two Range(-3, 3)), then Range(0, 3) for the ad.
+        Random.InitState(Enumerable.Range(1, 99).First(seed =>
+        {
+            Random.InitState(seed);
+            Random.Range(-3, 3); Random.Range(-3, 3);
+            return (Random.Range(0, 3) == 0) == rollsAnAd;
+        }));
+        InGameScene.Instance.OnPushContinue();
+        Engine.Frames(2);
+    }
+
+    /// <summary>The clip the BGM source holds.</summary>
+    public static string Music() { return Reflect.Get<AudioSource>(SoundManager.Instance, "m_cAudioSourceBGM").clip.name; }
 
     /// <summary>Where the camera stands from the player it follows.</summary>
     public static Vector3 CameraOffset(Player me) { return IngameCamera.Instance.transform.position - me.transform.position; }
