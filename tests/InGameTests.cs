@@ -306,6 +306,84 @@ public class InGameTests : World
             Run(() => !gameOver.gameObject.activeSelf, "the game-over screen closed");
         }
     }
+
+    [Fact]
+    public void AFallIsASelfDestructAndContinueShowsANonMasterAnAdOneTimeInThree()
+    {
+        using (var rival = new Rival("Mike", "mike1", create: "cliff"))
+        {
+            Player me = Match.Join("cliff", -1);
+            UserData mine = UserDataManager.GetCurrentUserData();
+            Assert.False(PhotonNetwork.isMasterClient);
+            Match.WalkTo(me, new Vector3(6f, 0f, -6f));
+            Match.Drag("_inputHandler", Vector2.right);
+            Run(() => me.IsDead(), "the fall");
+            Match.Release("_inputHandler");
+            Assert.True(me.transform.position.x > 20f && me.transform.position.y <= -3f);
+            Assert.Equal(new object[] { me.GetPhotonPlayerID(), (short)-1 }, rival.Wait("RPCDead"));
+            Assert.Contains("[" + me.GetPlayerNameAndLoginID() + "] が自滅した！", Match.BottomInfo());
+            Assert.Equal(1484, me.GetPlayerRate());
+            Run(() => World.GameServer.GetUser(mine.player_id).losecount == 1, "my loss posted");
+
+            GameOver gameOver = Get<GameOver>(InGameScene.Instance, "_gameOver");
+            Run(() => gameOver.IsMainState() && gameOver.gameObject.activeSelf, "the game-over screen");
+            Assert.True(Get<Text>(gameOver, "_jimetuShimasita").gameObject.activeSelf);
+            Assert.False(Get<Text>(gameOver, "_playerName").gameObject.activeSelf);
+            Assert.False(Get<GameObject>(gameOver, "_characterButton").activeSelf);
+            Assert.Equal("最終記録 0KILL", Get<Text>(gameOver, "_result").text);
+
+            Match.Continue(true);
+            Assert.Equal(1, AdMobManager.Instance.InterstitialsOpened);
+            Assert.Equal(me.GetPhotonPlayerID(), rival.Wait("RPCRespawn")[0]);
+            Engine.Frames(5);
+            Assert.Equal(0f, me.transform.position.y, 2);
+        }
+    }
+
+    [Fact]
+    public void ARateOverTheRoomsLimitSendsThePlayerOut()
+    {
+        using (var rival = new Rival("Mike", "mike1", create: "capped", roomRate: 1510))
+        {
+            Player me = Match.Join("capped", 1510);
+            rival.Send(PlayerManager.Instance, "RPCDead", rival.Actor, me.GetPhotonPlayerID());
+            Play.WaitPopup<Popup>("レート制限をオーバーしたため、\nルームから退出しました。");
+            Assert.Equal(1516, me.GetPlayerRate());
+            Run(() => Engine.CurrentScene == "room", "back in the room scene");
+            Assert.Equal(me.GetPhotonPlayerID(), (short)(int)rival.Conn.WaitFor("playerLeft")[1]);
+        }
+    }
+
+    [Fact]
+    public void ThePlayerListShowsTheRoomAndLeavingAsksFirstAndReachesTheOtherClient()
+    {
+        Player me = Match.Create("arena");
+        using (var rival = new Rival("Mike", "mike1"))
+        using (var second = new Rival("Tora", "tora1"))
+        {
+            rival.Spawned();
+            second.Spawned();
+            InGameUI.Instance.OnPushShowUserList();
+            PopupRoomPlayers list = Play.WaitPopup<PopupRoomPlayers>();
+            Assert.Equal(new[] { me.GetPlayerNameAndLoginID(), "Mike@mike1", "Tora@tora1" },
+                Get<Transform>(list, "_contentParent").Cast<Transform>().Select(n => Get<Text>(n.GetComponent<PopupNode_RoomPlayers>(), "_userNameText").text));
+            list.ButtonPushOK();
+
+            rival.Conn.LeaveRoom();
+            Run(() => InGameObjectManager.GetPlayerFromPhotonPlayerID(rival.Actor) == null, "the leaver removed");
+            Assert.Contains("[Mike@mike1]が退出しました。", Match.BottomInfo());
+            Assert.Equal(2, InGameObjectManager.GetPlayerCount());
+
+            InGameUI.Instance.OnPushExitGame();
+            Play.WaitPopup<Popup>("ルームから退出しますか？").ButtonPushNO();
+            Engine.Frames(30);
+            Assert.Equal("inGame", Engine.CurrentScene);
+            InGameUI.Instance.OnPushExitGame();
+            Play.WaitPopup<Popup>("ルームから退出しますか？").ButtonPushYES();
+            Run(() => Engine.CurrentScene == "room", "back in the room scene");
+            Assert.Equal(new[] { rival.Actor, me.GetPhotonPlayerID() }, new[] { second.Conn.WaitFor("playerLeft")[1], second.Conn.WaitFor("playerLeft")[1] }.Select(a => (short)(int)a));
+        }
+    }
 }
 
 /// <summary>The match as the game's own client plays it.</summary>
@@ -320,6 +398,20 @@ public static class Match
         PopupCreateRoom popup = Play.WaitPopup<PopupCreateRoom>();
         Reflect.Get<InputField>(popup, "_roomNameInputField").text = room;
         popup.ButtonPushYES();
+        return MyPlayer();
+    }
+
+    /// <summary>Logs in a new id and joins a room from the lobby (RoomScene's join request, as a room's row
+    /// sends it), then waits for the player.</summary>
+    public static Player Join(string room, int rate)
+    {
+        Play.EnterLobby("g" + System.Guid.NewGuid().ToString("N").Substring(0, 8));
+        RoomScene.JoinRoomRequest(room, "", rate);
+        return MyPlayer();
+    }
+
+    static Player MyPlayer()
+    {
         Player me = null;
         Assert.True(Engine.RunUntil(() => Engine.CurrentScene == "inGame" && (me = InGameObjectManager.GetMyPlayer()) != null, 3000),
             "no player in the match\n" + World.LastLog());
@@ -390,10 +482,13 @@ public sealed class Rival : System.IDisposable
     public readonly short Actor;
     readonly List<object[]> received = new List<object[]>();
 
-    public Rival(string name, string id, short rate = 1500, int wins = 0, int losses = 0, string room = null)
+    /// <summary>Joins the game's room, or creates the named one (with that rate limit, -1 for none) for the game to join.</summary>
+    public Rival(string name, string id, short rate = 1500, int wins = 0, int losses = 0, string create = null, int roomRate = -1)
     {
         Assert.True(Conn.Connect());
-        Conn.JoinRoom(room ?? RoomScene.GetCurrentRoomName(), new Hashtable { { "l", id }, { "n", name }, { "c", (short)1 }, { "r", rate }, { "w", wins }, { "m", losses } });
+        var me = new Hashtable { { "l", id }, { "n", name }, { "c", (short)1 }, { "r", rate }, { "w", wins }, { "m", losses } };
+        if (create == null) Conn.JoinRoom(RoomScene.GetCurrentRoomName(), me);
+        else Conn.CreateRoom(create, 16, new Hashtable { { "p", "" }, { "r", roomRate }, { "c", 1 } }, new[] { "p", "r", "c" }, me);
         object[] joined = Conn.WaitFor("joinedRoom");
         Assert.NotNull(joined);
         Actor = (short)(int)joined[3];

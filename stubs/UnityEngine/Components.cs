@@ -65,12 +65,23 @@ namespace UnityEngine
         public Vector3 velocity { get; private set; }
         internal override Bounds WorldBounds() { return new Bounds(transform.TransformPoint(center), new Vector3(2f * radius, height, 2f * radius)); }
 
-        /// <summary>Moves by motion, then pushes out of every solid collider it ends inside.</summary>
+        /// <summary>Moves by motion in steps of half its radius (so it cannot pass through a collider),
+        /// pushing out of every solid collider it is inside after each step.</summary>
         public CollisionFlags Move(Vector3 motion)
         {
             if (!enabled) return CollisionFlags.None;
             Vector3 start = transform.position;
-            transform.position = start + motion;
+            int steps = Math.Max(1, (int)Math.Ceiling(motion.magnitude / (radius * 0.5f)));
+            CollisionFlags flags = CollisionFlags.None;
+            for (int i = 0; i < steps; i++) flags |= Step(motion / steps);
+            isGrounded = (flags & CollisionFlags.Below) != 0;
+            velocity = Time.deltaTime > 0f ? (transform.position - start) / Time.deltaTime : Vector3.zero;
+            return flags;
+        }
+
+        CollisionFlags Step(Vector3 motion)
+        {
+            transform.position += motion;
             CollisionFlags flags = CollisionFlags.None;
             foreach (Collider c in Physics.All())
             {
@@ -85,8 +96,6 @@ namespace UnityEngine
                 else if (px < pz) { transform.position += new Vector3(me.center.x < other.center.x ? -px : px, 0f, 0f); flags |= CollisionFlags.Sides; }
                 else { transform.position += new Vector3(0f, 0f, me.center.z < other.center.z ? -pz : pz); flags |= CollisionFlags.Sides; }
             }
-            isGrounded = (flags & CollisionFlags.Below) != 0;
-            velocity = Time.deltaTime > 0f ? (transform.position - start) / Time.deltaTime : Vector3.zero;
             return flags;
         }
     }
