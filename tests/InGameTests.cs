@@ -136,6 +136,9 @@ public class InGameTests : World
             Engine.Frames(2);
             Assert.Contains(("900", me.transform.position + Vector3.up), Match.Numbers());
             Assert.True(shook || Match.CameraOffset(me) != calm, "the camera shook");
+            GameObjectPool[] effects = Get<GameObjectPool[]>(EffectManager.Instance, "_effectPool");
+            Assert.NotEmpty(effects[(int)EffectManager.eEffectType.Shot].GetList());
+            Assert.NotEmpty(effects[(int)EffectManager.eEffectType.ShotBreak].GetList());
             Assert.Equal(rival.Actor, me.GetLastAttackerPhotonPlayerID());
 
             // The rival's client took a hit from my shot: its HP and the number show here.
@@ -384,6 +387,108 @@ public class InGameTests : World
             Assert.Equal(new[] { rival.Actor, me.GetPhotonPlayerID() }, new[] { second.Conn.WaitFor("playerLeft")[1], second.Conn.WaitFor("playerLeft")[1] }.Select(a => (short)(int)a));
         }
     }
+
+    // ---- the rules the jobs rest on ----
+
+    [Fact]
+    public void TheCreatorOfALimitedRoomIsHeldToItsLimitToo()
+    {
+        Player me = Match.Create("capped", "1510");
+        using (var rival = new Rival("Mike", "mike1"))
+        {
+            rival.Spawned();
+            rival.Send(PlayerManager.Instance, "RPCDead", rival.Actor, me.GetPhotonPlayerID());
+            Play.WaitPopup<Popup>("レート制限をオーバーしたため");
+            Run(() => Engine.CurrentScene == "room", "back in the room scene");
+        }
+    }
+
+    [Fact]
+    public void WhatArrivesWhileTheMatchLoadsIsHeldUntilItIsUp()
+    {
+        using (var rival = new Rival("Mike", "mike1", create: "early"))
+        {
+            Play.EnterLobby("g" + System.Guid.NewGuid().ToString("N").Substring(0, 8));
+            RoomScene.JoinRoomRequest("early", "", -1);
+            Run(() => rival.Conn.TryReceive(out object[] m) && (string)m[0] == "playerJoined", "the game in the room");
+            // What the rival's PlayerManager (the match scene's first PhotonView) sends a newcomer, while
+            // the game is still in the room scene.
+            rival.Conn.SendRpc(1, "RPCJoinSync", new object[] { rival.Actor, Rival.Pos(new Vector3(-6f, 0f, 6f)), (short)1500, (short)1000, (short)700, 0, 0, 1f, 4f, (short)0, false }, RpcTarget.Others);
+            Assert.Equal("room", Engine.CurrentScene);
+            Player other = rival.Spawned();
+            Run(() => other.GetHP() == 700, "the state sent while loading");
+            Assert.Equal(new Vector3(-6f, 0f, 6f), other.transform.position);
+        }
+    }
+
+    [Fact]
+    public void AFallSoonAfterAHitCreditsTheHitterAndLaterItIsASelfDestruct()
+    {
+        Player me = Match.Create("arena");
+        using (var rival = new Rival("Mike", "mike1"))
+        {
+            Player other = rival.Spawned();
+            rival.Send(PlayerManager.Instance, "RPCSetDisableSafezone", rival.Actor);
+            for (int round = 0; round < 2; round++)
+            {
+                Match.WalkTo(me, new Vector3(6f, 0f, -6f));
+                Vector3 from = new Vector3(6f, 1f, -1f);
+                rival.Send(PlayerManager.Instance, "RPCShoot", rival.Actor, (short)round, (short)ShotManager.eShotType.Normal, Rival.Pos(from, 180f), Rival.Pos(from, 180f), (short)100);
+                rival.Wait("RPCSyncHPAndDamage");
+                if (round == 1) Engine.Frames(6 * 30); // the hit is forgotten after 5 seconds
+                MainGameInput.Instance.OnPushTurboButton();
+                Match.Drag("_inputHandler", Vector2.right);
+                Run(() => me.IsDead(), "the fall");
+                Match.Release("_inputHandler");
+                MainGameInput.Instance.OnReleaseTurboButton();
+                Assert.Equal(round == 0 ? rival.Actor : (short)-1, rival.Wait("RPCDead")[1]);
+                Assert.Equal(1, other.GetKillCount());
+                Run(() => Get<GameOver>(InGameScene.Instance, "_gameOver").IsMainState(), "the game-over screen");
+                Match.Continue(false);
+            }
+        }
+    }
+
+    [Fact]
+    public void ItemEffectsStopAtTheirCapsWhileLifeUpStillHeals()
+    {
+        Player me = Match.Create("arena");
+        Match.WalkTo(me, new Vector3(6f, 0f, -6f));
+        foreach (ItemManager.eItemType type in new[] { ItemManager.eItemType.MoveSpeedUp, ItemManager.eItemType.LifeUp })
+            for (int i = 1; i <= 11; i++)
+            {
+                ItemManager.SpawnItemRequest(type, me.transform.position);
+                Run(() => me.GetItemCount(type) == System.Math.Min(i, 10) && !Object.FindObjectsOfType<BaseItem>().Any(), "pickup " + i);
+            }
+        Assert.Equal(4f + 10 * 0.2f, me.GetMoveSpeed(), 3);
+        Assert.Equal(1000 + 10 * 150, me.GetMaxHP());
+        Run(() => Get<Text>(IngameNotification.Instance, "_showText").text == ItemManager.GetItemNotificationString(ItemManager.eItemType.LifeUp) + "\n(パラメーターは最大値です)", "the capped notice");
+        Assert.Equal("x10", Get<Text>(Object.FindObjectOfType<IngameItemCount>(), "_textMoveSpeedUp").text);
+        Assert.Equal(me.GetMaxHP(), me.GetHP());
+    }
+
+    [Fact]
+    public void ABoxBrokenOnAClientBreaksThereAtOnceWhileItsDropsAndReturnComeFromTheMaster()
+    {
+        using (var master = new Rival("Mike", "mike1", create: "boxes"))
+        {
+            Player me = Match.Join("boxes", -1);
+            ItemBox box = ItemBoxManager.Instance.transform.GetChild(0).GetComponent<ItemBox>();
+            master.Send(PlayerManager.Instance, "RPCShoot", master.Actor, (short)1, (short)ShotManager.eShotType.Normal, Rival.Pos(new Vector3(5f, 1f, 0.5f), 90f), Rival.Pos(new Vector3(5f, 0f, 0.5f), 90f), (short)900);
+            Assert.Equal((short)0, master.Wait("RPCBreakItemBoxForServer")[0]);
+            Assert.True(box.IsRespornWait());
+            Assert.Empty(Object.FindObjectsOfType<BaseItem>()); // drops are the master's
+
+            master.Send(ItemBoxManager.Instance, "RPCBreakItemBox", (short)0);
+            master.Send(ItemManager.Instance, "RPCRespawnItem", (short)5, (short)ItemManager.eItemType.AttackPowerUp, Rival.Pos(new Vector3(8.5f, 0f, 0.5f), -1f));
+            Run(() => Object.FindObjectsOfType<BaseItem>().Length == 1, "the master's drop");
+            Assert.True(box.IsRespornWait());
+            master.Send(ItemBoxManager.Instance, "RPCRespawnItemBox", (short)0, (short)ItemBoxManager.eItemBoxType.Gold);
+            Run(() => !box.IsRespornWait(), "the box back");
+            Assert.Equal(ItemBoxManager.eItemBoxType.Gold, box.GetItemBoxType());
+            Assert.Equal(2000, Get<IngameObject.BaseParam>(box, "_baseParam").HP.Value);
+        }
+    }
 }
 
 /// <summary>The match as the game's own client plays it.</summary>
@@ -391,12 +496,13 @@ public static class Match
 {
     /// <summary>Logs in a new id, creates a room from the lobby (RoomScene's create popup) and waits until
     /// the match scene has spawned the player.</summary>
-    public static Player Create(string room)
+    public static Player Create(string room, string rateLimit = "")
     {
         RoomScene lobby = Play.EnterLobby("g" + System.Guid.NewGuid().ToString("N").Substring(0, 8));
         lobby.OnPushButtonCreateRoom();
         PopupCreateRoom popup = Play.WaitPopup<PopupCreateRoom>();
         Reflect.Get<InputField>(popup, "_roomNameInputField").text = room;
+        Reflect.Get<InputField>(popup, "_rateInputField").text = rateLimit;
         popup.ButtonPushYES();
         return MyPlayer();
     }

@@ -179,7 +179,7 @@ namespace UnityEngine
             foreach (var pair in touching.ToList())
                 if (!now.Contains(pair)) Notify(pair, "OnTriggerExit");
             touching.Clear();
-            touching.UnionWith(now);
+            touching.UnionWith(now.Where(pair => pair.Item1.Live && pair.Item2.Live)); // one turned off meanwhile enters anew
         }
         static (Collider, Collider) Key(Collider a, Collider b) { return a.GetInstanceID() < b.GetInstanceID() ? (a, b) : (b, a); }
         static void Notify((Collider a, Collider b) pair, string message)
