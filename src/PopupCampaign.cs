@@ -70,10 +70,9 @@ public class PopupCampaign : Popup
 			PopupManager.OpenPopup("入力を確認して下さい。", PopButtonType.OK);
 			return;
 		}
-		// Closing starts first, and the coroutine keeps running until UpdateEnd destroys this
-		// object, which can cut the send short.
+		// Closing starts first; the send runs on the NetworkManager, which outlives this popup.
 		base.ButtonPushYES();
-		StartCoroutine(SendCampaign());
+		SingletonMonoBehaviour<NetworkManager>.Instance?.StartCoroutine(SendCampaign());
 	}
 
 	IEnumerator SendCampaign()

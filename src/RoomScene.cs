@@ -419,6 +419,7 @@ public class RoomScene : SingletonMonoBehaviour<RoomScene> {
 				if(PhotonNetworkManager.GetLastError() == PhotonNetworkManager.eErrorState.None)
 				{
 					t_currentRoomName = _joinTargetRoom;
+					t_currentRoomRate = _joinTargetRoomRate;
 					_state.ChangeState(eState.InGame);
 				} else {
 					PopupManager.OpenPopup("ERROR:" + PhotonNetworkManager.GetLastError().ToString(), Popup.PopButtonType.OK);

@@ -92,6 +92,13 @@ namespace StandIn
         public int Port { get; }
         public List<Report> Reports { get; } = new List<Report>();
         public List<CampaignEntry> CampaignEntries { get; } = new List<CampaignEntry>();
+        readonly List<string> _asked = new List<string>();
+
+        /// <summary>How many requests a URL (the part after /NekoSensha/) has had.</summary>
+        public int Asked(string name)
+        {
+            lock (_lock) { return _asked.Count(n => n == name); }
+        }
 
         GameServerStandIn(int port, Settings settings)
         {
@@ -185,6 +192,7 @@ namespace StandIn
         {
             if (!path.StartsWith(Prefix, StringComparison.Ordinal)) { return null; }
             string name = path.Substring(Prefix.Length);
+            _asked.Add(name);
 
             // Files fetched with GET (no session, no key).
             switch (name)
