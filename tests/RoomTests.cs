@@ -29,6 +29,7 @@ public class RoomTests : World
         Assert.True(PhotonNetworkManager.IsConnectedChatServer());
         Assert.Equal("Channel1", Lobby.ChatChannel());
         Assert.True(AdMobManager.Instance.BannerShown);
+        Assert.False(Get<GameObject>(room, "_campaignButton").activeSelf); // no campaign open
 
         int before = GameServer.Asked("updateSessionTime.php");
         Run(() => GameServer.Asked("updateSessionTime.php") == before + 1, "a keep-alive", 1200);
