@@ -327,6 +327,7 @@ namespace UnityEngine
         internal object waitingFor;
         internal bool done;
         internal string invokeName;
+        internal int steppedFrame = -1;   // a coroutine started or resumed this frame waits for the next
         internal IEnumerator Root;
         internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; Root = routine; stack.Push(routine); }
     }

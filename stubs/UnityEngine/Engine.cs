@@ -118,7 +118,7 @@ namespace UnityEngine
                 foreach (Component c in go.components.ToArray())
                     if (c is MonoBehaviour mb && !mb.destroyed)
                         foreach (Coroutine co in mb.coroutines.ToArray())
-                            if (!co.done && (co.waitingFor is WaitForEndOfFrame) == endOfFrame) Step(co);
+                            if (!co.done && (co.waitingFor is WaitForEndOfFrame) == endOfFrame && (endOfFrame || co.steppedFrame != Time.frameCount)) Step(co);
             }
         }
 
@@ -135,6 +135,7 @@ namespace UnityEngine
                 case AsyncOperation op: if (!op.isDone) return; break;
             }
             co.waitingFor = null;
+            co.steppedFrame = Time.frameCount;
             while (co.stack.Count > 0)
             {
                 IEnumerator top = co.stack.Peek();
