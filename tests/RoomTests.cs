@@ -13,7 +13,7 @@ public class RoomTests : World
     [Fact]
     public void EnteringShowsTheProfileJoinsLobbyAndChatAndKeepsTheSessionAlive()
     {
-        RoomScene room = Lobby.Enter("Tama");
+        RoomScene room = Play.EnterLobby(NewId(), "Tama");
 
         Assert.Equal("Tama", Get<Text>(room, "_textPlayerName").text);
         Assert.Equal("駆け出し兵", Get<Text>(room, "_textRankName").text);
@@ -41,30 +41,29 @@ public class RoomTests : World
     [Fact]
     public void RoomListShowsOnlyTheRoomsOfTheCurrentChannel()
     {
-        RoomScene room = Lobby.Enter("Tama");
-        using (PhotonConnection open = Lobby.Host("Openhash:7", 1, "", -1))
-        using (PhotonConnection locked = Lobby.Host("Lockedhash:8", 1, "pw", 1600))
-        using (PhotonConnection other = Lobby.Host("Elsewhere", 2, "", -1))
-        {
-            Run(() => Lobby.Node(room, "Open") != null && Lobby.Node(room, "Locked") != null, "the channel's rooms listed");
-            Assert.Null(Lobby.Node(room, "Elsewhere"));
+        RoomScene room = Play.EnterLobby(NewId(), "Tama");
+        PhotonConnection open = Lobby.Host("Openhash:7", 1, "", -1);
+        Lobby.Host("Lockedhash:8", 1, "pw", 1600);
+        Lobby.Host("Elsewhere", 2, "", -1);
+        Run(() => Lobby.Node(room, "Open") != null && Lobby.Node(room, "Locked") != null, "the channel's rooms listed");
+        Assert.Null(Lobby.Node(room, "Elsewhere"));
 
-            RoomListNode o = Lobby.Node(room, "Open"), l = Lobby.Node(room, "Locked");
-            Assert.Equal("1/16", Get<Text>(o, "_textRoomMember").text);
-            Assert.Equal("", Get<Text>(o, "_textRate").text);
-            Assert.False(Get<GameObject>(o, "_lockImage").activeSelf);
-            Assert.Equal("pass : pw", Get<Text>(l, "_textPass").text);
-            Assert.Equal("レート制限:1600 以下", Get<Text>(l, "_textRate").text);
-            Assert.True(Get<GameObject>(l, "_lockImage").activeSelf);
-            Assert.False(Get<GameObject>(l, "_unlockImage").activeSelf);
-        }
-        Run(() => Lobby.Node(room, "Open") == null, "closed rooms leave the list");
+        RoomListNode o = Lobby.Node(room, "Open"), l = Lobby.Node(room, "Locked");
+        Assert.Equal("1/16", Get<Text>(o, "_textRoomMember").text);
+        Assert.Equal("", Get<Text>(o, "_textRate").text);
+        Assert.False(Get<GameObject>(o, "_lockImage").activeSelf);
+        Assert.Equal("pass : pw", Get<Text>(l, "_textPass").text);
+        Assert.Equal("レート制限:1600 以下", Get<Text>(l, "_textRate").text);
+        Assert.True(Get<GameObject>(l, "_lockImage").activeSelf);
+        Assert.False(Get<GameObject>(l, "_unlockImage").activeSelf);
+        open.Dispose();
+        Run(() => Lobby.Node(room, "Open") == null, "a closed room leaves the list");
     }
 
     [Fact]
     public void CreatingARoomTakesItsSettingsChatAndRateIntoTheMatch()
     {
-        RoomScene room = Lobby.Enter("Tama");
+        RoomScene room = Play.EnterLobby(NewId(), "Tama");
         PopupCreateRoom create = Lobby.Open<PopupCreateRoom>(room.OnPushButtonCreateRoom);
         Lobby.Type(create, "_roomNameInputField", "Neko");
         Lobby.Type(create, "_passwordInputField", "pw");
@@ -76,20 +75,17 @@ public class RoomTests : World
         Assert.StartsWith("Nekohash:", name);
         Assert.Equal(1800, RoomScene.GetCurrentRoomRate());
         Assert.Equal(name, Lobby.ChatChannel());
-        using (var watcher = new PhotonConnection())
-        {
-            Assert.True(watcher.Connect());
-            watcher.JoinLobby();
-            object[] listed = ((object[])watcher.WaitFor("roomList")[1]).Cast<object[]>().Single(r => (string)r[0] == name);
-            var props = (Hashtable)listed[3];
-            Assert.Equal(("pw", 1800, 1), ((string)props["p"], (int)props["r"], (int)props["c"]));
-        }
+        PhotonConnection watcher = Lobby.Other();
+        watcher.JoinLobby();
+        object[] listed = ((object[])watcher.WaitFor("roomList")[1]).Cast<object[]>().Single(r => (string)r[0] == name);
+        var props = (Hashtable)listed[3];
+        Assert.Equal(("pw", 1800, 1), ((string)props["p"], (int)props["r"], (int)props["c"]));
     }
 
     [Fact]
     public void CreatingARoomRefusesAnEmptyOrCensoredNameAndALimitUnderOwnRate()
     {
-        RoomScene room = Lobby.Enter("Tama");
+        RoomScene room = Play.EnterLobby(NewId(), "Tama");
         foreach (var (name, rate, refusal) in new[] { ("", "", "ルーム名を入力して下さい。"), ("fuckers", "", "使用できない文字"), ("Neko", "1400", "レート制限を確認してください。") })
         {
             PopupCreateRoom create = Lobby.Open<PopupCreateRoom>(room.OnPushButtonCreateRoom);
@@ -105,78 +101,72 @@ public class RoomTests : World
     [Fact]
     public void JoiningARoomFromTheListAsksItsPasswordAndLoadsTheMatch()
     {
-        RoomScene room = Lobby.Enter("Tama");
-        using (PhotonConnection host = Lobby.Host("Nekohash:5", 1, "pw", 1700))
-        {
-            RoomListNode node = null;
-            Run(() => (node = Lobby.Node(room, "Neko")) != null, "the room listed");
-            node.OnPushNode();
-            PopupJoinPassword pass = Play.WaitPopup<PopupJoinPassword>();
-            Lobby.Type(pass, "_inputField", "pw");
-            pass.ButtonPushYES();
+        RoomScene room = Play.EnterLobby(NewId(), "Tama");
+        PhotonConnection host = Lobby.Host("Nekohash:5", 1, "pw", 1700);
+        RoomListNode node = null;
+        Run(() => (node = Lobby.Node(room, "Neko")) != null, "the room listed");
+        node.OnPushNode();
+        PopupJoinPassword pass = Play.WaitPopup<PopupJoinPassword>();
+        Lobby.Type(pass, "_inputField", "pw");
+        pass.ButtonPushYES();
 
-            Run(() => Engine.CurrentScene == "inGame", "the in-game scene");
-            Assert.NotNull(host.WaitFor("playerJoined"));
-            Assert.Equal("Nekohash:5", RoomScene.GetCurrentRoomName());
-            Assert.Equal(1700, RoomScene.GetCurrentRoomRate());
-            Assert.Equal("Nekohash:5", Lobby.ChatChannel());
-            Assert.Equal(2, PhotonNetwork.playerList.Length);
-        }
+        Run(() => Engine.CurrentScene == "inGame", "the in-game scene");
+        Assert.NotNull(host.WaitFor("playerJoined"));
+        Assert.Equal("Nekohash:5", RoomScene.GetCurrentRoomName());
+        Assert.Equal(1700, RoomScene.GetCurrentRoomRate());
+        Assert.Equal("Nekohash:5", Lobby.ChatChannel());
+        Assert.Equal(2, PhotonNetwork.playerList.Length);
     }
 
     [Fact]
     public void JoiningRefusesAKickedRoomARateOverTheLimitAndAWrongPassword()
     {
-        RoomScene room = Lobby.Enter("Tama");
-        using (PhotonConnection kicked = Lobby.Host("Kicked", 1, "", -1))
-        using (PhotonConnection strict = Lobby.Host("Strict", 1, "", 1400))
-        using (PhotonConnection secret = Lobby.Host("Secret", 1, "pw", -1))
-        {
-            Run(() => new[] { "Kicked", "Strict", "Secret" }.All(n => Lobby.Node(room, n) != null), "the rooms listed");
-            SaveDataManager.GetCurrentSaveData().AddKickoutRoom("Kicked");
+        RoomScene room = Play.EnterLobby(NewId(), "Tama");
+        Lobby.Host("Kicked", 1, "", -1);
+        Lobby.Host("Strict", 1, "", 1400);
+        Lobby.Host("Secret", 1, "pw", -1);
+        Run(() => new[] { "Kicked", "Strict", "Secret" }.All(n => Lobby.Node(room, n) != null), "the rooms listed");
+        SaveDataManager.GetCurrentSaveData().AddKickoutRoom("Kicked");
 
-            Lobby.Node(room, "Kicked").OnPushNode();
-            Popup refused = Play.WaitPopup<Popup>("ルーム入室失敗");
-            Assert.Equal("ルーム入室失敗", Play.Text(refused));
-            refused.ButtonPushOK();
-            Lobby.Node(room, "Strict").OnPushNode();
-            Play.WaitPopup<Popup>("レートが制限されています。").ButtonPushOK();
-            Lobby.Node(room, "Secret").OnPushNode();
-            PopupJoinPassword pass = Play.WaitPopup<PopupJoinPassword>();
-            Lobby.Type(pass, "_inputField", "PW");
-            pass.ButtonPushYES();
-            Play.WaitPopup<Popup>("パスワードが違います。");
+        Lobby.Node(room, "Kicked").OnPushNode();
+        Popup refused = Play.WaitPopup<Popup>("ルーム入室失敗");
+        Assert.Equal("ルーム入室失敗", Play.Text(refused));
+        refused.ButtonPushOK();
+        Lobby.Node(room, "Strict").OnPushNode();
+        Play.WaitPopup<Popup>("レートが制限されています。").ButtonPushOK();
+        Lobby.Node(room, "Secret").OnPushNode();
+        PopupJoinPassword pass = Play.WaitPopup<PopupJoinPassword>();
+        Lobby.Type(pass, "_inputField", "PW");
+        pass.ButtonPushYES();
+        Play.WaitPopup<Popup>("パスワードが違います。");
 
-            Assert.True(room.IsMainState());
-            Assert.Equal("room", Engine.CurrentScene);
-            Assert.Empty(PhotonNetwork.playerList);
-        }
+        Assert.True(room.IsMainState());
+        Assert.Equal("room", Engine.CurrentScene);
+        Assert.Empty(PhotonNetwork.playerList);
     }
 
     [Fact]
     public void ChangingChannelMovesTheChatAndTheRoomList()
     {
-        RoomScene room = Lobby.Enter("Tama");
-        using (PhotonConnection one = Lobby.Host("InOne", 1, "", -1))
-        using (PhotonConnection seven = Lobby.Host("InSeven", 7, "", -1))
-        {
-            Run(() => Lobby.Node(room, "InOne") != null, "channel 1's room listed");
-            PopupChangeChannel change = Lobby.Open<PopupChangeChannel>(room.OnPushButtonChangeChannel);
-            Lobby.Type(change, "_inputField", "7");
-            change.ButtonPushYES();
+        RoomScene room = Play.EnterLobby(NewId(), "Tama");
+        Lobby.Host("InOne", 1, "", -1);
+        Lobby.Host("InSeven", 7, "", -1);
+        Run(() => Lobby.Node(room, "InOne") != null, "channel 1's room listed");
+        PopupChangeChannel change = Lobby.Open<PopupChangeChannel>(room.OnPushButtonChangeChannel);
+        Lobby.Type(change, "_inputField", "7");
+        change.ButtonPushYES();
 
-            Run(() => Lobby.ChatChannel() == "Channel7" && room.IsMainState(), "chat in Channel7");
-            Assert.Equal(7, RoomScene.GetCurrentChannel());
-            Assert.Equal("Channel 7", Get<Text>(room, "_textChannel").text);
-            Assert.NotNull(Lobby.Node(room, "InSeven"));
-            Assert.Null(Lobby.Node(room, "InOne"));
-        }
+        Run(() => Lobby.ChatChannel() == "Channel7" && room.IsMainState(), "chat in Channel7");
+        Assert.Equal(7, RoomScene.GetCurrentChannel());
+        Assert.Equal("Channel 7", Get<Text>(room, "_textChannel").text);
+        Assert.NotNull(Lobby.Node(room, "InSeven"));
+        Assert.Null(Lobby.Node(room, "InOne"));
     }
 
     [Fact]
     public void ChannelOutsideOneToMaxIsRefused()
     {
-        RoomScene room = Lobby.Enter("Tama");
+        RoomScene room = Play.EnterLobby(NewId(), "Tama");
         foreach (string input in new[] { "0", "10000" })
         {
             PopupChangeChannel change = Lobby.Open<PopupChangeChannel>(room.OnPushButtonChangeChannel);
@@ -191,44 +181,44 @@ public class RoomTests : World
     [Fact]
     public void ChatIsLimitedCensoredEncodedAndReceivedIntoNodesAndLog()
     {
-        RoomScene room = Lobby.Enter("Tama");
+        Play.EnterLobby(NewId(), "Tama");
         string me = UserDataManager.GetCurrentLoginID();
         ChatUIManagement chat = ChatUIManagement.Instance;
-        using (PhotonConnection mike = Lobby.Chatter("mike1", "Channel1"))
-        {
-            Run(() => Time.time >= 5f, "5 s from the start"); // the limit counts the first message from time 0
-            Lobby.Say(chat, "hello fuck");
-            string sent = (string)mike.WaitFor("chatMessage")[3];
-            Assert.Equal("n:Tama\r\nl:" + me + "\r\ns:hello ****\r\nw:0\r\nm:0\r\np:-1\r\nc:0\r\nr:1500\r\ng:0", sent);
+        PhotonConnection mike = Lobby.Chatter("mike1", "Channel1");
+        Run(() => Time.time >= 5f, "5 s from the start"); // the limit counts the first message from time 0
+        Lobby.Say(chat, "hello fuck");
+        string sent = (string)mike.WaitFor("chatMessage")[3];
+        Assert.Equal("n:Tama\r\nl:" + me + "\r\ns:hello ****\r\nw:0\r\nm:0\r\np:-1\r\nc:0\r\nr:1500\r\ng:0", sent);
 
-            Lobby.Say(chat, "again");
-            Play.WaitPopup<Popup>("連続送信制限").ButtonPushOK();
-            Assert.Equal("again", Get<InputField>(chat, "_chatInputField").text);
+        Lobby.Say(chat, "again");
+        Play.WaitPopup<Popup>("連続送信制限").ButtonPushOK();
+        Assert.Equal("again", Get<InputField>(chat, "_chatInputField").text);
 
-            mike.Publish("Channel1", ChatMessageParser.Parse("Mike", "mike1", "hi Tama", 3, 2, 4, 1, 1600, 1));
-            Run(() => Lobby.ChatNodes(chat).Length == 2 && Get<Text>(Lobby.ChatNodes(chat)[0], "_textChatStr").text == "hi Tama", "Mike's message");
-            ChatUINode[] nodes = Lobby.ChatNodes(chat);
-            Assert.Equal("[Mike@mike1]★GM", Get<Text>(nodes[0], "_textNameID").text);
-            Assert.Equal("[Tama@" + me + "]", Get<Text>(nodes[1], "_textNameID").text);
-            Assert.Equal("hello ****", Get<Text>(nodes[1], "_textChatStr").text);
-            string[] log = ChatUIManagement.GetChatLogStrs();
-            Assert.Equal(256, log.Length);
-            Assert.StartsWith("[Mike@mike1★GM] ", log[255]);
-            Assert.EndsWith("\nhi Tama", log[255]);
-            Assert.EndsWith("\nhello ****", log[254]);
-            Assert.Null(log[253]);
-        }
+        mike.Publish("Channel1", ChatMessageParser.Parse("Mike", "mike1", "hi Tama", 3, 2, 4, 1, 1600, 1));
+        Run(() => Lobby.ChatNodes(chat).Length == 2 && Get<Text>(Lobby.ChatNodes(chat)[0], "_textChatStr").text == "hi Tama", "Mike's message");
+        ChatUINode[] nodes = Lobby.ChatNodes(chat);
+        Assert.Equal("[Mike@mike1]★GM", Get<Text>(nodes[0], "_textNameID").text);
+        Assert.Equal("[Tama@" + me + "]", Get<Text>(nodes[1], "_textNameID").text);
+        Assert.Equal("hello ****", Get<Text>(nodes[1], "_textChatStr").text);
+        string[] log = ChatUIManagement.GetChatLogStrs();
+        Assert.Equal(256, log.Length);
+        Assert.StartsWith("[Mike@mike1★GM] ", log[255]);
+        Assert.EndsWith("\nhi Tama", log[255]);
+        Assert.EndsWith("\nhello ****", log[254]);
+        Assert.Null(log[253]);
     }
 
     [Fact]
     public void RankingRowOpensThePlayerInfoWithBothRanks()
     {
-        Lobby.Enter("Tama");
+        Play.EnterLobby(NewId(), "Tama");
         string me = UserDataManager.GetCurrentLoginID();
         // The login scene fetches the rankings before logging in: the player is ranked from the next start.
         Engine.Clear();
         Scenes.Register();
-        RoomScene room = Lobby.Enter(null, again: true);
+        Play.BootToLogin().ButtonLogin(); // with the id and password kept in the save data
+        RoomScene room = null;
+        Run(() => (room = RoomScene.Instance) != null && room.IsMainState() && !PhotonNetworkManager.IsBusy(), "the lobby again");
         PopupSelectRanking select = Lobby.Open<PopupSelectRanking>(room.OnPushButtonRanking);
         select.OnPushWinRanking();
         int winPosition = Array.FindIndex(Lobby.RankingRows(Play.WaitPopup<RankingPopup>()), r => Get<UserData>(r, "_userData").player_id == me) + 1;
@@ -255,7 +245,7 @@ public class RoomTests : World
     [Fact]
     public void NicknameChangeIsCensoredSentAndThenHeldForADay()
     {
-        RoomScene room = Lobby.Enter(null);
+        RoomScene room = Play.EnterLobby(NewId());
         string me = UserDataManager.GetCurrentLoginID();
         PopupOption option = Lobby.Open<PopupOption>(room.OnPushButtonOption);
 
@@ -282,7 +272,7 @@ public class RoomTests : World
     [Fact]
     public void SoundOptionsAreSavedAndStopAndStartTheMusic()
     {
-        RoomScene room = Lobby.Enter("Tama");
+        RoomScene room = Play.EnterLobby(NewId(), "Tama");
         PopupOption option = Lobby.Open<PopupOption>(room.OnPushButtonOption);
         PopupGameOption sound = Lobby.Open<PopupGameOption>(option.OnPushSound);
         AudioSource bgm = Get<AudioSource>(SoundManager.Instance, "m_cAudioSourceBGM");
@@ -306,7 +296,7 @@ public class RoomTests : World
     [Fact]
     public void TwitterAndAppPagesOpenInTheBrowser()
     {
-        RoomScene room = Lobby.Enter("Tama");
+        RoomScene room = Play.EnterLobby(NewId(), "Tama");
         PopupOption option = Lobby.Open<PopupOption>(room.OnPushButtonOption);
         option.OnPushOpenTwitter();
         Assert.Equal("http://game-site.example/showTwitter.html", Application.openedURLs.Last());
@@ -317,7 +307,7 @@ public class RoomTests : World
     [Fact]
     public void LogoutEndsTheSessionDisconnectsAndReturnsToLogin()
     {
-        RoomScene room = Lobby.Enter("Tama");
+        RoomScene room = Play.EnterLobby(NewId(), "Tama");
         int before = GameServer.Asked("logout.php");
         PopupOption option = Lobby.Open<PopupOption>(room.OnPushButtonOption);
         option.OnPushLogOut();
@@ -333,7 +323,7 @@ public class RoomTests : World
     [Fact]
     public void CharacterChangeIsLockedByKillsAndSentWhenChosen()
     {
-        RoomScene room = Lobby.Enter("Tama");
+        RoomScene room = Play.EnterLobby(NewId(), "Tama");
         string me = UserDataManager.GetCurrentLoginID();
         UserDataManager.GetCurrentUserData().wincount = 20; // as userData.php gives a player with 20 kills
         PopupCharacterChange change = Lobby.Open<PopupCharacterChange>(room.OnPushButtonCharacterChange);
@@ -355,15 +345,13 @@ public class RoomTests : World
     [Fact]
     public void ReportFromAChatterSendsTargetRoomChannelAndChatLog()
     {
-        RoomScene room = Lobby.Enter("Tama");
+        Play.EnterLobby(NewId(), "Tama");
         string me = UserDataManager.GetCurrentLoginID();
         ChatUIManagement chat = ChatUIManagement.Instance;
         int reports = GameServer.Reports.Count;
-        using (PhotonConnection mike = Lobby.Chatter("mike1", "Channel1"))
-        {
-            mike.Publish("Channel1", ChatMessageParser.Parse("Mike", "mike1", "you are bad", 3, 2, 4, 1, 1600, 0));
-            Run(() => Lobby.ChatNodes(chat).Length == 1, "Mike's message");
-        }
+        PhotonConnection mike = Lobby.Chatter("mike1", "Channel1");
+        mike.Publish("Channel1", ChatMessageParser.Parse("Mike", "mike1", "you are bad", 3, 2, 4, 1, 1600, 0));
+        Run(() => Lobby.ChatNodes(chat).Length == 1, "Mike's message");
         Lobby.ChatNodes(chat)[0].OnPushCharaImage();
         PopupPlayerInfo info = Play.WaitPopup<PopupPlayerInfo>();
         Assert.True(Get<Button>(info, "_buttonUserReport").interactable);
@@ -394,7 +382,7 @@ public class RoomTests : World
         };
         try
         {
-            RoomScene room = Lobby.Enter("Tama");
+            RoomScene room = Play.EnterLobby(NewId(), "Tama");
             string me = UserDataManager.GetCurrentLoginID();
             Assert.True(Get<GameObject>(room, "_campaignButton").activeSelf);
             Assert.Equal("Neko Present", Get<Text>(room, "_textCampaign").text);
@@ -415,29 +403,11 @@ public class RoomTests : World
     }
 }
 
-/// <summary>The lobby as a player reaches it, and a second player on the Photon stand-in.</summary>
+/// <summary>What the lobby shows, and other players on the Photon stand-in (gone when the world is cleared).</summary>
 static class Lobby
 {
-    /// <summary>A new id logged in (named, or the name left unset when null), or the saved one again; the lobby ready for input.</summary>
-    public static RoomScene Enter(string nickname, bool again = false)
-    {
-        // The room scene's statics start as in a freshly opened app.
-        typeof(RoomScene).GetField("t_currentChannel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, 1);
-        LoginScene login = Play.BootToLogin();
-        if (again) login.ButtonLogin(); // the id and password kept in the save data
-        else
-        {
-            Play.Login(login, "r" + Guid.NewGuid().ToString("N").Substring(0, 12), "secret1");
-            Play.WaitPopup<Popup>("IDの新規作成").ButtonPushOK();
-            PopupChangeNickName nick = Play.WaitPopup<PopupChangeNickName>();
-            if (nickname == null) nick.ButtonPushNO();
-            else { Type(nick, "_inputField", nickname); nick.ButtonPushYES(); }
-        }
-        RoomScene room = null;
-        Assert.True(Engine.RunUntil(() => (room = UnityEngine.Object.FindObjectOfType<RoomScene>()) != null && room.IsMainState()
-            && !PhotonNetworkManager.IsBusy() && ChatChannel() != "", 3000), "lobby not ready\n" + World.LastLog());
-        return room;
-    }
+    static readonly System.Collections.Generic.List<PhotonConnection> others = new System.Collections.Generic.List<PhotonConnection>();
+    static Lobby() { Engine.Cleared += () => { others.ForEach(c => c.Dispose()); others.Clear(); }; }
 
     public static string ChatChannel() { return Reflect.Get<string>(PhotonNetworkManager.Instance, "_currentChatChannel"); }
 
@@ -477,8 +447,7 @@ static class Lobby
     /// <summary>Another player who has made a room with the game's lobby properties.</summary>
     public static PhotonConnection Host(string name, int channel, string pass, int rate)
     {
-        var c = new PhotonConnection();
-        Assert.True(c.Connect());
+        PhotonConnection c = Other();
         c.CreateRoom(name, 16, new Hashtable { { "p", pass }, { "r", rate }, { "c", channel } }, new[] { "p", "r", "c" }, new Hashtable());
         Assert.NotNull(c.WaitFor("joinedRoom"));
         return c;
@@ -487,11 +456,19 @@ static class Lobby
     /// <summary>Another player on the chat server, subscribed to the channel.</summary>
     public static PhotonConnection Chatter(string userId, string channel)
     {
-        var c = new PhotonConnection();
-        Assert.True(c.Connect());
+        PhotonConnection c = Other();
         c.ChatConnect(userId);
         c.Subscribe(new[] { channel });
         Assert.NotNull(c.WaitFor("subscribed"));
+        return c;
+    }
+
+    /// <summary>Another player connected to the Photon server.</summary>
+    public static PhotonConnection Other()
+    {
+        var c = new PhotonConnection();
+        Assert.True(c.Connect());
+        others.Add(c);
         return c;
     }
 }

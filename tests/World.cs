@@ -48,6 +48,9 @@ public abstract class World : IDisposable
         string data = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("GAME_DATA_PATH", data);
         Scenes.Register();
+        // The lobby's channel and room rate outlive scenes: they start as in a freshly opened app.
+        foreach (var (name, value) in new (string, object)[] { ("t_currentChannel", 1), ("t_currentRoomRate", -1) })
+            typeof(RoomScene).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
     }
 
     public void Dispose() { Engine.Clear(); }
@@ -91,13 +94,15 @@ public static class Play
         return login;
     }
 
-    /// <summary>Boots, creates a new account (keeping the nickname the server gave) and waits until the
-    /// lobby has joined Photon and the chat channel.</summary>
-    public static RoomScene EnterLobby(string id)
+    /// <summary>Boots, creates a new account (named, or keeping the nickname the server gave when null) and
+    /// waits until the lobby has joined Photon and the chat channel.</summary>
+    public static RoomScene EnterLobby(string id, string nickname = null)
     {
         Login(BootToLogin(), id, "secret1");
         WaitPopup<Popup>("IDの新規作成").ButtonPushOK();
-        WaitPopup<PopupChangeNickName>().ButtonPushNO();
+        PopupChangeNickName nick = WaitPopup<PopupChangeNickName>();
+        if (nickname == null) nick.ButtonPushNO();
+        else { Reflect.Get<UnityEngine.UI.InputField>(nick, "_inputField").text = nickname; nick.ButtonPushYES(); }
         RoomScene room = null;
         Assert.True(Engine.RunUntil(() => (room = RoomScene.Instance) != null && room.IsMainState() && !PhotonNetworkManager.IsBusy(), 5000),
             "lobby not ready\n" + World.LastLog());
