@@ -57,6 +57,27 @@ public class ToolsTests : World
     }
 
     [Fact]
+    public void BanFromANonGmIsRefusedAndSendsThemBackToLogin()
+    {
+        string target = NewId();
+        ToRoom(target, "targetpw");
+        Restart();
+        ToRoom(NewId(), "userpw");
+        Run(() => PhotonNetwork.connected, "connected to Photon");
+
+        MasterMode.Instance.OnPushMasterButton();
+        MasterMode.Instance.OnPushBan();
+        MasterMode.Instance.SetBanTarget(target);
+        Get<InputField>(MasterModeBan.Instance, "_inputTargetTime").text = DateTime.Now.AddDays(2).ToString("yyyy-MM-dd HH:mm:ss");
+        MasterModeBan.Instance.OnPushSend();
+
+        Play.WaitPopup<Popup>("データ送信エラー:01");
+        Play.WaitPopup<Popup>("サーバーとの接続が切れました。");
+        Assert.Equal("login", Engine.CurrentScene);
+        Assert.Equal(0, GameServer.GetUser(target).isban);
+    }
+
+    [Fact]
     public void CampaignPanelBuildsTheCampaignJsonFromItsInputs()
     {
         ToRoom(NewId(), "pw1234");
