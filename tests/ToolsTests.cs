@@ -8,15 +8,6 @@ using Xunit;
 
 public class ToolsTests : World
 {
-    /// <summary>Logs a new id in (its nickname left as it is) and waits for the room scene.</summary>
-    static void ToRoom(string id, string pw)
-    {
-        Play.Login(Play.BootToLogin(), id, pw);
-        Play.WaitPopup<Popup>("IDの新規作成").ButtonPushOK();
-        Play.WaitPopup<PopupChangeNickName>().ButtonPushNO();
-        Run(() => Engine.CurrentScene == "room", "room scene");
-    }
-
     static void Restart()
     {
         Engine.Clear();
@@ -27,10 +18,10 @@ public class ToolsTests : World
     public void GmBansAPlayerNamedInTheirProfileAndTheirNextLoginIsRefused()
     {
         string target = NewId(), gm = NewId();
-        ToRoom(target, "targetpw");
+        Play.EnterLobby(target);
         Restart();
         GameServer.Settings.gmIds = GameServer.Settings.gmIds.Append(gm).ToArray();
-        ToRoom(gm, "gmpw");
+        Play.EnterLobby(gm);
 
         MasterMode master = MasterMode.Instance;
         master.OnPushMasterButton();
@@ -50,7 +41,7 @@ public class ToolsTests : World
         Assert.False(ban.gameObject.activeSelf);
 
         Restart();
-        Play.Login(Play.BootToLogin(), target, "targetpw");
+        Play.Login(Play.BootToLogin(), target, "secret1");
         Play.WaitPopup<Popup>("このIDはゲームの利用を制限されています。\n" + until + "まで").ButtonPushOK();
         Engine.Frames(5);
         Assert.Equal("login", Engine.CurrentScene);
@@ -60,10 +51,9 @@ public class ToolsTests : World
     public void BanFromANonGmIsRefusedAndSendsThemBackToLogin()
     {
         string target = NewId();
-        ToRoom(target, "targetpw");
+        Play.EnterLobby(target);
         Restart();
-        ToRoom(NewId(), "userpw");
-        Run(() => PhotonNetwork.connected, "connected to Photon");
+        Play.EnterLobby(NewId());
 
         MasterMode.Instance.OnPushMasterButton();
         MasterMode.Instance.OnPushBan();
@@ -80,7 +70,7 @@ public class ToolsTests : World
     [Fact]
     public void CampaignPanelBuildsTheCampaignJsonFromItsInputs()
     {
-        ToRoom(NewId(), "pw1234");
+        Play.EnterLobby(NewId());
         MasterMode.Instance.OnPushMasterButton();
         MasterMode.Instance.OnPushCampaign();
         MasterModeCampaign campaign = MasterModeCampaign.Instance;
