@@ -44,6 +44,7 @@ public abstract class World : IDisposable
     protected World()
     {
         Engine.Clear();
+        LoginScene.SetDisconnectFlag(false); // a static of the game's, left by a test that ended on a drop
         Log.Clear();
         string data = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("GAME_DATA_PATH", data);
