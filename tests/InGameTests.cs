@@ -383,7 +383,7 @@ public class InGameTests : World
             Assert.Equal("inGame", Engine.CurrentScene);
             InGameUI.Instance.OnPushExitGame();
             Play.WaitPopup<Popup>("ルームから退出しますか？").ButtonPushYES();
-            Run(() => Engine.CurrentScene == "room", "back in the room scene");
+            Run(() => Engine.CurrentScene == "room" && RoomScene.Instance.IsMainState(), "back in the lobby");
             Assert.Equal(new[] { rival.Actor, me.GetPhotonPlayerID() }, new[] { second.Conn.WaitFor("playerLeft")[1], second.Conn.WaitFor("playerLeft")[1] }.Select(a => (short)(int)a));
         }
     }
@@ -408,7 +408,7 @@ public class InGameTests : World
     {
         using (var rival = new Rival("Mike", "mike1", create: "early"))
         {
-            Play.EnterLobby("g" + System.Guid.NewGuid().ToString("N").Substring(0, 8));
+            Match.Lobby();
             RoomScene.JoinRoomRequest("early", "", -1);
             Run(() => rival.Conn.TryReceive(out object[] m) && (string)m[0] == "playerJoined", "the game in the room");
             // What the rival's PlayerManager (the match scene's first PhotonView) sends a newcomer, while
@@ -498,8 +498,7 @@ public static class Match
     /// the match scene has spawned the player.</summary>
     public static Player Create(string room, string rateLimit = "")
     {
-        RoomScene lobby = Play.EnterLobby("g" + System.Guid.NewGuid().ToString("N").Substring(0, 8));
-        lobby.OnPushButtonCreateRoom();
+        Lobby().OnPushButtonCreateRoom();
         PopupCreateRoom popup = Play.WaitPopup<PopupCreateRoom>();
         Reflect.Get<InputField>(popup, "_roomNameInputField").text = room;
         Reflect.Get<InputField>(popup, "_rateInputField").text = rateLimit;
@@ -511,10 +510,13 @@ public static class Match
     /// sends it), then waits for the player.</summary>
     public static Player Join(string room, int rate)
     {
-        Play.EnterLobby("g" + System.Guid.NewGuid().ToString("N").Substring(0, 8));
+        Lobby();
         RoomScene.JoinRoomRequest(room, "", rate);
         return MyPlayer();
     }
+
+    /// <summary>A new id logged in, in the lobby.</summary>
+    public static RoomScene Lobby() { return Play.EnterLobby("g" + System.Guid.NewGuid().ToString("N").Substring(0, 8)); }
 
     static Player MyPlayer()
     {
