@@ -169,7 +169,6 @@ namespace UnityEngine
             var c = (Component)Activator.CreateInstance(type, true);
             c.gameObjectValue = this;
             components.Add(c);
-            Engine.ComponentAdded?.Invoke(c);
             if (lifecycle)
             {
                 Engine.FillPlaceholders(c);

@@ -26,8 +26,6 @@ namespace UnityEngine
         public static event Action<string> SceneLoading;
         /// <summary>Raised after a scene has been built.</summary>
         public static event Action<string> SceneLoaded;
-        /// <summary>Raised for each component added (host/ gives prefabs their sensor children here).</summary>
-        public static Action<Component> ComponentAdded;
 
         public static string CurrentScene { get; private set; }
         public static int ArrayPlaceholderLength = 16;
@@ -328,7 +326,6 @@ namespace UnityEngine
                 foreach (FieldInfo f in SerializedFields(from.GetType()))
                     f.SetValue(to, Remap(f.GetValue(from), map));
             if (parent != null) copy.transform.SetParent(parent, false);
-            foreach (var (from, to) in pairs) ComponentAdded?.Invoke(to);
             foreach (var (from, to) in pairs)
                 if (to is MonoBehaviour mb && to.gameObject.activeInHierarchy && !mb.destroyed)
                 {
