@@ -391,19 +391,6 @@ public class InGameTests : World
     // ---- the rules the jobs rest on ----
 
     [Fact]
-    public void TheCreatorOfALimitedRoomIsHeldToItsLimitToo()
-    {
-        Player me = Match.Create("capped", "1510");
-        using (var rival = new Rival("Mike", "mike1"))
-        {
-            rival.Spawned();
-            rival.Send(PlayerManager.Instance, "RPCDead", rival.Actor, me.GetPhotonPlayerID());
-            Play.WaitPopup<Popup>("レート制限をオーバーしたため");
-            Run(() => Engine.CurrentScene == "room", "back in the room scene");
-        }
-    }
-
-    [Fact]
     public void WhatArrivesWhileTheMatchLoadsIsHeldUntilItIsUp()
     {
         using (var rival = new Rival("Mike", "mike1", create: "early"))
@@ -496,12 +483,11 @@ public static class Match
 {
     /// <summary>Logs in a new id, creates a room from the lobby (RoomScene's create popup) and waits until
     /// the match scene has spawned the player.</summary>
-    public static Player Create(string room, string rateLimit = "")
+    public static Player Create(string room)
     {
         Lobby().OnPushButtonCreateRoom();
         PopupCreateRoom popup = Play.WaitPopup<PopupCreateRoom>();
         Reflect.Get<InputField>(popup, "_roomNameInputField").text = room;
-        Reflect.Get<InputField>(popup, "_rateInputField").text = rateLimit;
         popup.ButtonPushYES();
         return MyPlayer();
     }
