@@ -54,7 +54,12 @@ public abstract class World : IDisposable
             typeof(RoomScene).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
     }
 
-    public void Dispose() { Engine.Clear(); }
+    public void Dispose()
+    {
+        Engine.Clear();
+        string data = Environment.GetEnvironmentVariable("GAME_DATA_PATH");
+        if (Directory.Exists(data)) Directory.Delete(data, true);
+    }
 
     /// <summary>A login id no other test has used.</summary>
     protected static string NewId() { return "t" + Environment.ProcessId % 10000 + "x" + (++nextId); }
