@@ -59,7 +59,7 @@ public class KickTests : World
             Assert.True((bool)voter.Wait("RPCVote")[0]); // the requester agrees by itself
 
             target.Send(Kick, "RPCVote", false);
-            Engine.Frames(10);
+            Run(() => Get<Belveren.ISecureValue<int>>(Kick, "_voteCount").Value == 2, "the target's vote counted");
             Assert.NotNull(InGameObjectManager.GetPlayerFromPhotonPlayerID(target.Actor)); // one agree of three
             voter.Send(Kick, "RPCVote", true);
             Assert.Equal(target.Actor, voter.Wait("RPCExecKickOut")[0]);
@@ -118,8 +118,9 @@ public class KickTests : World
             {
                 voter.Send(Kick, "RPCStartKickVote", voter.Actor, target.Actor);
                 voter.Send(Kick, "RPCVote", true);
+                Run(() => Get<GameObject>(Kick, "_kickOutUI").activeSelf, "the vote"); // the target votes once it has begun
                 target.Send(Kick, "RPCVote", false);
-                Run(() => Get<GameObject>(Kick, "_kickOutUI").activeSelf, "the vote");
+                Run(() => Get<Belveren.ISecureValue<int>>(Kick, "_voteCount").Value == 2, "both votes counted");
                 if (round == 0)
                 {
                     Kick.RequestStartKickout(voter.Actor);
@@ -129,6 +130,7 @@ public class KickTests : World
                 {
                     Kick.OnPushAgree(); // two agrees of four players, of three votes
                     voter.Wait("RPCVote", a => (bool)a[0]);
+                    Assert.Equal(3, Get<Belveren.ISecureValue<int>>(Kick, "_voteCount").Value);
                 }
                 Engine.Frames(28 * 30);
                 Assert.True(Get<GameObject>(Kick, "_kickOutUI").activeSelf);
