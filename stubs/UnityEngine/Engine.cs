@@ -28,7 +28,7 @@ namespace UnityEngine
         public static event Action<string> SceneLoaded;
 
         public static string CurrentScene { get; private set; }
-        public static int ArrayPlaceholderLength = 16;
+        public static int ArrayPlaceholderLength = 32;
 
         public static void RegisterScene(string name, Action build) { scenes[name] = build; }
 
