@@ -1,5 +1,5 @@
 // Stand-in for the engine's physics, audio, particle and animation components, written from what
-// src/ calls. Physics is plain and real: colliders are boxes or spheres in world space (rotation is
+// src/ calls. Physics is plain and real: colliders are boxes in world space (rotation is
 // ignored), triggers overlap each fixed step, casts sweep a sphere along a ray, a CharacterController
 // stops on solid colliders and a non-kinematic Rigidbody moves by its velocity. Sound, particles and
 // animation clips are blank: they hold the state the code reads back and end at once.
@@ -30,29 +30,6 @@ namespace UnityEngine
             return new Bounds(transform.TransformPoint(center), new Vector3(Math.Abs(size.x * s.x), Math.Abs(size.y * s.y), Math.Abs(size.z * s.z)));
         }
     }
-    public class SphereCollider : Collider
-    {
-        public Vector3 center;
-        public float radius = 0.5f;
-        internal override Bounds WorldBounds()
-        {
-            Vector3 s = transform.lossyScale;
-            float r = radius * Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z)));
-            return new Bounds(transform.TransformPoint(center), Vector3.one * (2f * r));
-        }
-    }
-    public class CapsuleCollider : Collider
-    {
-        public Vector3 center;
-        public float radius = 0.5f;
-        public float height = 2f;
-        internal override Bounds WorldBounds()
-        {
-            Vector3 s = transform.lossyScale;
-            return new Bounds(transform.TransformPoint(center), new Vector3(2f * radius * s.x, Math.Max(height, 2f * radius) * s.y, 2f * radius * s.z));
-        }
-    }
-    public class MeshCollider : BoxCollider { }
 
     public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
     public class CharacterController : Collider
@@ -241,7 +218,6 @@ namespace UnityEngine
 
     // ---- audio ----
     public class AudioClip : Object { public float length { get { return 0f; } } }
-    public class AudioListener : Behaviour { public static float volume = 1f; }
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
@@ -318,6 +294,4 @@ namespace UnityEngine
         public void SetInteger(string name, int value) { }
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo { state = state }; }
     }
-    public class TrailRenderer : Renderer { public float time; public void Clear() { } }
-    public class LineRenderer : Renderer { public void SetPosition(int index, Vector3 p) { } public int positionCount; }
 }

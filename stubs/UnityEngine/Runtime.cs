@@ -188,8 +188,6 @@ namespace UnityEngine
         public void SetColor(string name, Color c) { color = c; }
         public Color GetColor(string name) { return color; }
     }
-    public class Mesh : Object { }
-    public class Shader : Object { }
 
     public class Renderer : Component
     {
@@ -201,7 +199,6 @@ namespace UnityEngine
         public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
         public int sortingOrder;
     }
-    public class MeshRenderer : Renderer { }
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite;

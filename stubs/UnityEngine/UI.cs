@@ -37,7 +37,6 @@ namespace UnityEngine.EventSystems
         public int pointerId;
     }
     public class UIBehaviour : MonoBehaviour { public virtual bool IsActive() { return isActiveAndEnabled; } }
-    public enum EventTriggerType { PointerEnter, PointerExit, PointerDown, PointerUp, PointerClick, Drag }
     /// <summary>Receives pointer events; host/ or a test sends them to the object that holds it.</summary>
     public class EventTrigger : MonoBehaviour
     {
@@ -100,7 +99,6 @@ namespace UnityEngine.UI
         public int sortingOrder;
         public void SetNativeSize() { }
     }
-    public class RawImage : MaskableGraphic { public Texture texture; public Rect uvRect; }
 
     public class Selectable : UIBehaviour { public bool interactable = true; }
     public class Button : Selectable
@@ -114,11 +112,6 @@ namespace UnityEngine.UI
         public ToggleEvent onValueChanged = new ToggleEvent();
         bool _isOn;
         public bool isOn { get { return _isOn; } set { if (_isOn == value) return; _isOn = value; onValueChanged.Invoke(value); } }
-    }
-    public class Slider : Selectable
-    {
-        public float minValue, maxValue = 1f;
-        public float value;
     }
     public class InputField : Selectable
     {
@@ -143,14 +136,6 @@ namespace UnityEngine.UI
             onEndEdit.Invoke(_text);
         }
     }
-    public class ScrollRect : UIBehaviour
-    {
-        public RectTransform content;
-        public Vector2 normalizedPosition;
-        public float verticalNormalizedPosition;
-        public float horizontalNormalizedPosition;
-    }
-    public class Mask : UIBehaviour { }
     public class CanvasScaler : UIBehaviour
     {
         public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
@@ -158,12 +143,6 @@ namespace UnityEngine.UI
         public Vector2 referenceResolution = new Vector2(1334f, 750f);
         public float matchWidthOrHeight;
     }
-    public class GraphicRaycaster : UIBehaviour { }
-    public class LayoutElement : UIBehaviour { public float preferredWidth, preferredHeight; }
-    public class ContentSizeFitter : UIBehaviour { }
-    public class VerticalLayoutGroup : UIBehaviour { }
-    public class HorizontalLayoutGroup : UIBehaviour { }
-    public class GridLayoutGroup : UIBehaviour { }
 
     public struct UIVertex
     {
@@ -206,11 +185,5 @@ namespace UnityEngine
         public int sortingOrder;
         public float scaleFactor = 1f;
         public bool overrideSorting;
-    }
-    public class CanvasGroup : Behaviour
-    {
-        public float alpha = 1f;
-        public bool interactable = true;
-        public bool blocksRaycasts = true;
     }
 }
