@@ -17,7 +17,6 @@ namespace UnityEngine
         public bool isTrigger;
         public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
         internal virtual Bounds WorldBounds() { return new Bounds(transform.position, Vector3.zero); }
-        public Bounds bounds { get { return WorldBounds(); } }
         internal bool Live { get { return enabled && !destroyed && gameObject.activeInHierarchy; } }
     }
     public class BoxCollider : Collider
@@ -38,8 +37,6 @@ namespace UnityEngine
         public float radius = 0.5f;
         public float height = 2f;
         public float stepOffset = 0.3f;
-        public bool isGrounded { get; private set; }
-        public Vector3 velocity { get; private set; }
         internal override Bounds WorldBounds() { return new Bounds(transform.TransformPoint(center), new Vector3(2f * radius, height, 2f * radius)); }
 
         /// <summary>Moves by motion in steps of half its radius (so it cannot pass through a collider),
@@ -47,12 +44,9 @@ namespace UnityEngine
         public CollisionFlags Move(Vector3 motion)
         {
             if (!enabled) return CollisionFlags.None;
-            Vector3 start = transform.position;
             int steps = Math.Max(1, (int)Math.Ceiling(motion.magnitude / (radius * 0.5f)));
             CollisionFlags flags = CollisionFlags.None;
             for (int i = 0; i < steps; i++) flags |= Step(motion / steps);
-            isGrounded = (flags & CollisionFlags.Below) != 0;
-            velocity = Time.deltaTime > 0f ? (transform.position - start) / Time.deltaTime : Vector3.zero;
             return flags;
         }
 
@@ -80,12 +74,9 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public Vector3 velocity;
-        public Vector3 angularVelocity;
         public bool isKinematic;
         public bool useGravity = true;
         public float mass = 1f;
-        public void AddForce(Vector3 force) { velocity += force / mass * Time.deltaTime; }
-        public void MovePosition(Vector3 position) { transform.position = position; }
     }
 
     public struct Bounds
@@ -99,7 +90,6 @@ namespace UnityEngine
         {
             return min.x <= b.max.x && max.x >= b.min.x && min.y <= b.max.y && max.y >= b.min.y && min.z <= b.max.z && max.z >= b.min.z;
         }
-        public bool Contains(Vector3 p) { return p.x >= min.x && p.x <= max.x && p.y >= min.y && p.y <= max.y && p.z >= min.z && p.z <= max.z; }
     }
 
     public struct RaycastHit
@@ -108,15 +98,8 @@ namespace UnityEngine
         public Vector3 normal;
         public float distance;
         public Collider collider;
-        public Transform transform { get { return collider?.transform; } }
-        public Rigidbody rigidbody { get { return collider?.attachedRigidbody; } }
     }
-    public struct Ray
-    {
-        public Vector3 origin, direction;
-        public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
-    }
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+    public enum QueryTriggerInteraction { UseGlobal, Collide }
 
     public static class Physics
     {
@@ -165,23 +148,6 @@ namespace UnityEngine
             if (!pair.a.destroyed && !pair.b.destroyed && pair.b.gameObject.activeInHierarchy) Engine.Send(pair.b.gameObject, message, new object[] { pair.a });
         }
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance = Mathf.Infinity, int layerMask = -1, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-        {
-            return SphereCast(origin, 0f, direction, out hit, maxDistance, layerMask, q);
-        }
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = -1)
-        {
-            return SphereCast(origin, 0f, direction, out RaycastHit hit, maxDistance, layerMask);
-        }
-        public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance = Mathf.Infinity, int layerMask = -1)
-        {
-            return SphereCast(ray.origin, 0f, ray.direction, out hit, maxDistance, layerMask);
-        }
-        public static bool SphereCast(Ray ray, float radius, out RaycastHit hit, float maxDistance = Mathf.Infinity, int layerMask = -1)
-        {
-            return SphereCast(ray.origin, radius, ray.direction, out hit, maxDistance, layerMask);
-        }
-
         /// <summary>The nearest collider on the masked layers that a sphere moved along the ray touches.</summary>
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = -1, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
         {
@@ -217,81 +183,51 @@ namespace UnityEngine
     }
 
     // ---- audio ----
-    public class AudioClip : Object { public float length { get { return 0f; } } }
+    public class AudioClip : Object { }
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
         public bool loop;
         public float volume = 1f;
-        public float pitch = 1f;
         public float spatialBlend;
-        public bool mute;
-        public bool playOnAwake;
-        public float time;
         bool playing;
         /// <summary>A blank clip ends at once unless it loops.</summary>
         public bool isPlaying { get { return playing && loop && clip != null; } }
         public void Play() { playing = true; }
         public void PlayDelayed(float delay) { playing = true; }
-        public void PlayOneShot(AudioClip c, float volumeScale = 1f) { }
         public void Stop() { playing = false; }
-        public void Pause() { playing = false; }
     }
 
     // ---- particles ----
     public class ParticleSystem : Component
     {
-        bool playing;
-        public bool isPlaying { get { return false; } }
         public bool isEmitting { get { return false; } }
-        public bool isStopped { get { return !playing; } }
         public int particleCount { get { return 0; } }
-        public void Play(bool withChildren = true) { playing = true; }
-        public void Stop(bool withChildren = true) { playing = false; }
-        public void Clear(bool withChildren = true) { }
-        public void Emit(int count) { }
+        public void Play(bool withChildren = true) { }
+        public void Stop(bool withChildren = true) { }
         /// <summary>A blank system has no particles, so it is never alive.</summary>
         public bool IsAlive(bool withChildren = true) { return false; }
-        public MainModule main { get { return new MainModule(); } }
-        public struct MainModule { public bool loop { get { return false; } set { } } public float duration { get { return 0f; } } }
     }
 
     // ---- animation ----
-    public class AnimationClip : Object { public float length { get { return 0f; } } public bool legacy = true; }
-    public class AnimationState { public float speed = 1f; public float time; public float length { get { return 0f; } } public string name; }
+    public class AnimationClip : Object { }
     /// <summary>Blank clips have length 0, so Play ends at once.</summary>
-    public class Animation : Behaviour, System.Collections.IEnumerable
+    public class Animation : Behaviour
     {
         public AnimationClip clip;
-        public bool playAutomatically = true;
         public bool isPlaying { get { return false; } }
-        public string lastPlayed;
-        public bool Play() { lastPlayed = clip?.name; return true; }
-        public bool Play(string animation) { lastPlayed = animation; return true; }
-        public void CrossFade(string animation, float fadeLength = 0.3f) { lastPlayed = animation; }
+        public bool Play(string animation) { return true; }
+        public void CrossFade(string animation, float fadeLength = 0.3f) { }
         public bool IsPlaying(string name) { return false; }
         public void Stop() { }
-        public void Stop(string name) { }
-        public AnimationState this[string name] { get { return new AnimationState { name = name }; } }
-        public System.Collections.IEnumerator GetEnumerator() { return new List<AnimationState>().GetEnumerator(); }
     }
     public struct AnimatorStateInfo
     {
-        internal string state;
-        public float normalizedTime { get { return 1f; } }
         public float length { get { return 0f; } }
-        public bool IsName(string name) { return state == name; }
     }
     public class Animator : Behaviour
     {
-        public float speed = 1f;
-        string state = "";
-        public void CrossFade(string stateName, float transitionDuration, int layer = -1, float normalizedTime = 0f) { state = stateName; }
-        public void Play(string stateName, int layer = -1, float normalizedTime = 0f) { state = stateName; }
-        public void SetTrigger(string name) { }
-        public void SetBool(string name, bool value) { }
-        public void SetFloat(string name, float value) { }
-        public void SetInteger(string name, int value) { }
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo { state = state }; }
+        public void CrossFade(string stateName, float transitionDuration, int layer = -1, float normalizedTime = 0f) { }
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(); }
     }
 }

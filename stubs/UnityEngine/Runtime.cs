@@ -17,9 +17,6 @@ namespace UnityEngine
         public static float unscaledTime { get; private set; }
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float fixedDeltaTime { get { return deltaTime; } set { } }
-        public static float realtimeSinceStartup { get { return unscaledTime; } }
-        public static float timeSinceLevelLoad { get { return time; } }
         public static int frameCount { get; private set; }
         public static float timeScale = 1f;
         internal static void Reset() { time = unscaledTime = deltaTime = unscaledDeltaTime = 0f; frameCount = 0; timeScale = 1f; }
@@ -31,17 +28,12 @@ namespace UnityEngine
         }
     }
 
-    public enum RuntimePlatform { WindowsEditor, OSXEditor, IPhonePlayer, Android, LinuxPlayer }
-
     public static class Application
     {
         public static int targetFrameRate = -1;
         public static bool runInBackground;
         /// <summary>The game's own build settings hold this version; it is the one sent to Photon.</summary>
         public static string version { get { return "1.0.4"; } }
-        public static bool isEditor { get { return false; } }
-        public static bool isMobilePlatform { get { return true; } }
-        public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
         /// <summary>A folder the setting GAME_DATA_PATH can move.</summary>
         public static string persistentDataPath
         {
@@ -55,7 +47,6 @@ namespace UnityEngine
         }
         public static readonly List<string> openedURLs = new List<string>();
         public static void OpenURL(string url) { openedURLs.Add(url); Debug.Log("[Application.OpenURL] " + url); }
-        public static void Quit() { Debug.Log("[Application.Quit]"); }
     }
 
     public static class Screen
@@ -63,9 +54,8 @@ namespace UnityEngine
         public static int width = 1334;
         public static int height = 750;
         public static int sleepTimeout;
-        public static float dpi { get { return 326f; } }
     }
-    public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
+    public static class SleepTimeout { public const int NeverSleep = -1; }
 
     public enum LogType { Error, Assert, Warning, Log, Exception }
 
@@ -73,29 +63,17 @@ namespace UnityEngine
     {
         /// <summary>Every line logged, for host/ to print and tests to read.</summary>
         public static event Action<LogType, string> Logged;
-        public static bool isDebugBuild { get { return true; } }
         static void Write(LogType type, object message) { Logged?.Invoke(type, message?.ToString() ?? "Null"); }
         public static void Log(object message) { Write(LogType.Log, message); }
-        public static void Log(object message, Object context) { Write(LogType.Log, message); }
         public static void LogWarning(object message) { Write(LogType.Warning, message); }
-        public static void LogWarning(object message, Object context) { Write(LogType.Warning, message); }
         public static void LogError(object message) { Write(LogType.Error, message); }
-        public static void LogError(object message, Object context) { Write(LogType.Error, message); }
         public static void LogException(Exception e) { Write(LogType.Exception, e); }
-        public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args)); }
-        public static void Assert(bool condition, object message = null) { if (!condition) Write(LogType.Assert, message ?? "Assertion failed"); }
-        public static void DrawLine(Vector3 a, Vector3 b, Color color = default(Color), float duration = 0f) { }
-        public static void DrawRay(Vector3 a, Vector3 dir, Color color = default(Color), float duration = 0f) { }
     }
 
-    public enum KeyCode { None = 0, Space = 32, LeftShift = 304, Escape = 27 }
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+    public enum KeyCode { LeftShift = 304 }
     public struct Touch
     {
-        public int fingerId;
         public Vector2 position;
-        public Vector2 deltaPosition;
-        public TouchPhase phase;
     }
 
     /// <summary>Input that host/ or a test sets: touches, keys held, the mouse position.</summary>
@@ -107,7 +85,6 @@ namespace UnityEngine
         public static int touchCount { get { return touches.Count; } }
         public static Touch GetTouch(int index) { return touches[index]; }
         public static bool GetKey(KeyCode key) { return keysHeld.Contains(key); }
-        public static bool GetMouseButton(int button) { return false; }
         internal static void Reset() { touches.Clear(); keysHeld.Clear(); mousePosition = Vector3.zero; }
         internal static void EndFrame() { }
     }
@@ -117,10 +94,7 @@ namespace UnityEngine
         /// <summary>The layers of the game's project settings that the code names (host/ sets them).</summary>
         public static readonly List<string> names = new List<string> { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
         public int value;
-        public static implicit operator int(LayerMask m) { return m.value; }
-        public static implicit operator LayerMask(int v) { return new LayerMask { value = v }; }
         public static int NameToLayer(string name) { return names.IndexOf(name); }
-        public static string LayerToName(int layer) { return layer >= 0 && layer < names.Count ? names[layer] : ""; }
         public static int GetMask(params string[] layerNames)
         {
             int mask = 0;
@@ -133,9 +107,6 @@ namespace UnityEngine
     {
         public float fieldOfView = 60f;
         public Rect rect = new Rect(0f, 0f, 1f, 1f);
-        public float orthographicSize = 5f;
-        public bool orthographic;
-        public Color backgroundColor;
         public static Camera main
         {
             get
@@ -172,46 +143,32 @@ namespace UnityEngine
         static Texture2D white;
         public static Texture2D whiteTexture { get { return white ?? (white = new Texture2D(4, 4) { name = "white" }); } }
     }
-    public class Sprite : Object
-    {
-        public Texture2D texture = new Texture2D();
-        public Rect rect;
-    }
+    public class Sprite : Object { }
     public class Material : Object
     {
         public Color color = Color.white;
         public Texture mainTexture;
-        public Vector2 mainTextureOffset;
         public Material() { }
-        public Material(Material source) { color = source.color; mainTexture = source.mainTexture; }
-        public void SetTextureOffset(string name, Vector2 offset) { mainTextureOffset = offset; }
-        public void SetColor(string name, Color c) { color = c; }
-        public Color GetColor(string name) { return color; }
+        public void SetTextureOffset(string name, Vector2 offset) { }
     }
 
     public class Renderer : Component
     {
         public bool enabled = true;
         Material _material = new Material();
-        public Material material { get { return _material; } set { _material = value; } }
         public Material sharedMaterial { get { return _material; } set { _material = value; } }
-        public Material[] materials { get { return new[] { _material }; } set { if (value.Length > 0) _material = value[0]; } }
-        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
         public int sortingOrder;
     }
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite;
         public Color color = Color.white;
-        public bool flipX;
     }
 
-    public enum LightShadows { None, Hard, Soft }
+    public enum LightShadows { None, Soft }
     public class Light : Behaviour
     {
         public LightShadows shadows = LightShadows.Soft;
-        public Color color = Color.white;
-        public float intensity = 1f;
     }
 
     public class GUIStyleState { public Color textColor; public Texture2D background; }
@@ -219,43 +176,23 @@ namespace UnityEngine
     {
         public GUIStyleState normal = new GUIStyleState();
         public int fontSize;
-        public FontStyle fontStyle;
-        public TextAnchor alignment;
-        public bool wordWrap;
         public GUIStyle() { }
-        public GUIStyle(GUIStyle other) { normal = other.normal; fontSize = other.fontSize; }
     }
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
 
     /// <summary>Immediate-mode GUI: keeps the colours and the last texts labelled, draws nothing.</summary>
     public static class GUI
     {
         public static Color color = Color.white;
         public static Color backgroundColor = Color.white;
-        public static Color contentColor = Color.white;
         public static readonly List<string> labels = new List<string>();
-        public static void Label(Rect position, string text) { Keep(text); }
         public static void Label(Rect position, string text, GUIStyle style) { Keep(text); }
-        public static void Box(Rect position, string text) { Keep(text); }
-        public static bool Button(Rect position, string text) { Keep(text); return false; }
         public static void DrawTexture(Rect position, Texture image) { }
         static void Keep(string text) { if (labels.Count > 64) labels.RemoveAt(0); labels.Add(text); }
     }
     public static class Gizmos
     {
         public static Color color;
-        public static Matrix4x4 matrix;
         public static void DrawCube(Vector3 center, Vector3 size) { }
-        public static void DrawWireCube(Vector3 center, Vector3 size) { }
-        public static void DrawWireSphere(Vector3 center, float radius) { }
-        public static void DrawSphere(Vector3 center, float radius) { }
-        public static void DrawLine(Vector3 a, Vector3 b) { }
-    }
-    public struct Matrix4x4
-    {
-        public static Matrix4x4 identity { get { return new Matrix4x4(); } }
-        public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s) { return new Matrix4x4(); }
     }
 
     public static class ScreenCapture
@@ -311,7 +248,6 @@ namespace UnityEngine
             Fill(JsonNode.Parse(json) as JsonObject, obj);
             return obj;
         }
-        public static void FromJsonOverwrite(string json, object obj) { Fill(JsonNode.Parse(json) as JsonObject, obj); }
         public static string ToJson(object obj, bool prettyPrint = false)
         {
             return ToNode(obj).ToJsonString(new JsonSerializerOptions { WriteIndented = prettyPrint, Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping });
@@ -418,11 +354,6 @@ namespace UnityEngine
         {
             return cam == null ? new Vector2(worldPoint.x, worldPoint.y) : (Vector2)cam.WorldToScreenPoint(worldPoint);
         }
-        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
-        {
-            localPoint = screenPoint - new Vector2(Screen.width / 2f, Screen.height / 2f);
-            return true;
-        }
     }
 }
 
@@ -432,7 +363,6 @@ namespace UnityEngine.SceneManagement
     public static class SceneManager
     {
         public static void LoadScene(string sceneName) { Engine.LoadScene(sceneName); }
-        public static Scene GetActiveScene() { return new Scene { name = Engine.CurrentScene }; }
     }
 }
 

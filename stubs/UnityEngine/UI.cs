@@ -8,20 +8,9 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
-    public class UnityEvent
-    {
-        readonly List<UnityAction> calls = new List<UnityAction>();
-        public void AddListener(UnityAction call) { calls.Add(call); }
-        public void RemoveListener(UnityAction call) { calls.Remove(call); }
-        public void RemoveAllListeners() { calls.Clear(); }
-        public void Invoke() { foreach (UnityAction c in calls.ToArray()) c(); }
-    }
     public class UnityEvent<T0>
     {
         readonly List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
-        public void AddListener(UnityAction<T0> call) { calls.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { calls.Remove(call); }
-        public void RemoveAllListeners() { calls.Clear(); }
         public void Invoke(T0 arg) { foreach (UnityAction<T0> c in calls.ToArray()) c(arg); }
     }
 }
@@ -32,9 +21,6 @@ namespace UnityEngine.EventSystems
     public class PointerEventData : BaseEventData
     {
         public Vector2 position;
-        public Vector2 delta;
-        public Vector2 pressPosition;
-        public int pointerId;
     }
     public class UIBehaviour : MonoBehaviour { public virtual bool IsActive() { return isActiveAndEnabled; } }
     /// <summary>Receives pointer events; host/ or a test sends them to the object that holds it.</summary>
@@ -43,9 +29,6 @@ namespace UnityEngine.EventSystems
         public virtual void OnPointerDown(PointerEventData eventData) { }
         public virtual void OnPointerUp(PointerEventData eventData) { }
         public virtual void OnDrag(PointerEventData eventData) { }
-        public virtual void OnPointerClick(PointerEventData eventData) { }
-        public virtual void OnPointerEnter(PointerEventData eventData) { }
-        public virtual void OnPointerExit(PointerEventData eventData) { }
     }
 }
 
@@ -56,12 +39,6 @@ namespace UnityEngine.UI
     public class Graphic : UIBehaviour
     {
         public Color color = Color.white;
-        public Material material;
-        public bool raycastTarget = true;
-        public RectTransform rectTransform { get { return transform as RectTransform; } }
-        public virtual void SetVerticesDirty() { }
-        public virtual void SetAllDirty() { }
-        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { color.a = alpha; }
     }
     public class MaskableGraphic : Graphic { }
 
@@ -69,8 +46,6 @@ namespace UnityEngine.UI
     {
         public string text = "";
         public int fontSize = 14;
-        public FontStyle fontStyle;
-        public TextAnchor alignment;
         /// <summary>A fixed advance a character: half the font size for ASCII, the full size for others.</summary>
         public float preferredWidth
         {
@@ -90,22 +65,12 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
         public Sprite sprite;
-        public Sprite overrideSprite;
         public float fillAmount = 1f;
-        public Type type;
-        public bool preserveAspect;
-        public int sortingOrder;
-        public void SetNativeSize() { }
     }
 
     public class Selectable : UIBehaviour { public bool interactable = true; }
-    public class Button : Selectable
-    {
-        public class ButtonClickedEvent : UnityEvent { }
-        public ButtonClickedEvent onClick = new ButtonClickedEvent();
-    }
+    public class Button : Selectable { }
     public class Toggle : Selectable
     {
         public class ToggleEvent : UnityEvent<bool> { }
@@ -124,52 +89,28 @@ namespace UnityEngine.UI
         public int characterLimit;
         string _text = "";
         public string text { get { return _text; } set { _text = value ?? ""; onValueChanged.Invoke(_text); } }
-        /// <summary>What typing does: each character passes onValidateInput (a '\0' answer drops it).</summary>
-        public void Type(string input)
-        {
-            foreach (char ch in input)
-            {
-                if (characterLimit > 0 && _text.Length >= characterLimit) break;
-                char c = onValidateInput != null ? onValidateInput(_text, _text.Length, ch) : ch;
-                if (c != '\0') text = _text + c;
-            }
-            onEndEdit.Invoke(_text);
-        }
     }
-    public class CanvasScaler : UIBehaviour
-    {
-        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
-        public ScaleMode uiScaleMode;
-        public Vector2 referenceResolution = new Vector2(1334f, 750f);
-        public float matchWidthOrHeight;
-    }
+    public class CanvasScaler : UIBehaviour { }
 
     public struct UIVertex
     {
-        public Vector3 position;
         public Color32 color;
-        public Vector2 uv0;
     }
     /// <summary>The vertices of a graphic; a blank graphic has none.</summary>
     public class VertexHelper
     {
         readonly List<UIVertex> vertices = new List<UIVertex>();
-        public int currentVertCount { get { return vertices.Count; } }
-        public void PopulateUIVertex(ref UIVertex vertex, int i) { vertex = vertices[i]; }
-        public void SetUIVertex(UIVertex vertex, int i) { vertices[i] = vertex; }
         public void GetUIVertexStream(List<UIVertex> stream) { stream.Clear(); stream.AddRange(vertices); }
         public void AddUIVertexTriangleStream(List<UIVertex> stream) { vertices.Clear(); vertices.AddRange(stream); }
         public void Clear() { vertices.Clear(); }
     }
     public abstract class BaseMeshEffect : UIBehaviour
     {
-        protected Graphic graphic { get { return GetComponent<Graphic>(); } }
         public abstract void ModifyMesh(VertexHelper vh);
     }
     public class Shadow : BaseMeshEffect
     {
         public Color effectColor = new Color(0f, 0f, 0f, 0.5f);
-        public Vector2 effectDistance = new Vector2(1f, -1f);
         public override void ModifyMesh(VertexHelper vh) { }
     }
     public class Outline : Shadow { }
@@ -177,13 +118,5 @@ namespace UnityEngine.UI
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-    public class Canvas : Behaviour
-    {
-        public RenderMode renderMode;
-        public Camera worldCamera;
-        public int sortingOrder;
-        public float scaleFactor = 1f;
-        public bool overrideSorting;
-    }
+    public class Canvas : Behaviour { }
 }

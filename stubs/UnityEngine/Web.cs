@@ -38,12 +38,8 @@ namespace UnityEngine.Networking
         readonly Dictionary<string, string> requestHeaders = new Dictionary<string, string>();
         Dictionary<string, string> responseHeaders;
         public string url { get; private set; }
-        public string method_ { get { return method.Method; } }
         public string error { get; private set; }
         public long responseCode { get; private set; }
-        public bool isDone { get; private set; }
-        public bool isNetworkError { get; private set; }
-        public bool isHttpError { get { return responseCode >= 400; } }
         public DownloadHandler downloadHandler { get; } = new DownloadHandler();
 
         UnityWebRequest(string url, HttpMethod method, WWWForm form) { this.url = url; this.method = method; this.form = form; }
@@ -51,7 +47,6 @@ namespace UnityEngine.Networking
         public static UnityWebRequest Post(string uri, WWWForm formData) { return new UnityWebRequest(uri, HttpMethod.Post, formData); }
         public void SetRequestHeader(string name, string value) { requestHeaders[name] = value; }
         public Dictionary<string, string> GetResponseHeaders() { return responseHeaders; }
-        public string GetResponseHeader(string name) { return responseHeaders != null && responseHeaders.TryGetValue(name, out string v) ? v : null; }
 
         /// <summary>The address actually asked: game-server.example goes to the stand-in.</summary>
         public static string Resolve(string address)
@@ -87,10 +82,8 @@ namespace UnityEngine.Networking
             }
             catch (Exception e)
             {
-                isNetworkError = true;
                 error = e is TaskCanceledException ? "Request timeout" : "Cannot connect to destination host";
             }
-            isDone = true;
         }
 
         public void Dispose() { }
