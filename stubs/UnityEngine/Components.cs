@@ -76,7 +76,6 @@ namespace UnityEngine
         public Vector3 velocity;
         public bool isKinematic;
         public bool useGravity = true;
-        public float mass = 1f;
     }
 
     public struct Bounds
@@ -214,7 +213,6 @@ namespace UnityEngine
     /// <summary>Blank clips have length 0, so Play ends at once.</summary>
     public class Animation : Behaviour
     {
-        public AnimationClip clip;
         public bool isPlaying { get { return false; } }
         public bool Play(string animation) { return true; }
         public void CrossFade(string animation, float fadeLength = 0.3f) { }

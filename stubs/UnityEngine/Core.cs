@@ -191,15 +191,10 @@ namespace UnityEngine
                 foreach (Component c in t.gameObject.components) if (!c.destroyed && c is T found) return found;
             return default;
         }
-        public T[] GetComponents<T>() { return components.Where(c => !c.destroyed).OfType<T>().ToArray(); }
 
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
             Engine.Send(this, methodName, value == null ? new object[0] : new[] { value });
-        }
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            foreach (Transform t in transform.SelfAndDescendants()) t.gameObject.SendMessage(methodName, value, options);
         }
 
         public static GameObject Find(string name)
@@ -246,7 +241,6 @@ namespace UnityEngine
             Engine.Step(co);
             return co;
         }
-        public void StopCoroutine(Coroutine co) { if (co != null) { co.done = true; coroutines.Remove(co); } }
         public void StopAllCoroutines() { foreach (Coroutine co in coroutines) co.done = true; coroutines.Clear(); }
     }
 

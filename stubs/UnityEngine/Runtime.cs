@@ -57,7 +57,7 @@ namespace UnityEngine
     }
     public static class SleepTimeout { public const int NeverSleep = -1; }
 
-    public enum LogType { Error, Assert, Warning, Log, Exception }
+    public enum LogType { Error, Warning, Log, Exception }
 
     public static class Debug
     {
@@ -93,7 +93,6 @@ namespace UnityEngine
     {
         /// <summary>The layers of the game's project settings that the code names (host/ sets them).</summary>
         public static readonly List<string> names = new List<string> { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
-        public int value;
         public static int NameToLayer(string name) { return names.IndexOf(name); }
         public static int GetMask(params string[] layerNames)
         {
@@ -146,8 +145,6 @@ namespace UnityEngine
     public class Sprite : Object { }
     public class Material : Object
     {
-        public Color color = Color.white;
-        public Texture mainTexture;
         public Material() { }
         public void SetTextureOffset(string name, Vector2 offset) { }
     }
@@ -175,7 +172,6 @@ namespace UnityEngine
     public class GUIStyle
     {
         public GUIStyleState normal = new GUIStyleState();
-        public int fontSize;
         public GUIStyle() { }
     }
 
@@ -359,7 +355,6 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-    public struct Scene { public string name; }
     public static class SceneManager
     {
         public static void LoadScene(string sceneName) { Engine.LoadScene(sceneName); }

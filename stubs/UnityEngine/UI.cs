@@ -86,7 +86,6 @@ namespace UnityEngine.UI
         public OnValidateInput onValidateInput;
         public SubmitEvent onEndEdit = new SubmitEvent();
         public OnChangeEvent onValueChanged = new OnChangeEvent();
-        public int characterLimit;
         string _text = "";
         public string text { get { return _text; } set { _text = value ?? ""; onValueChanged.Invoke(_text); } }
     }
