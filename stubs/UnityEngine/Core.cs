@@ -254,13 +254,6 @@ namespace UnityEngine
         internal int steppedFrame = -1;   // a coroutine started or resumed this frame waits for the next
         internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; stack.Push(routine); }
     }
-    public class WaitForSeconds : YieldInstruction
-    {
-        internal readonly float seconds;
-        internal float until = -1f;
-        public WaitForSeconds(float seconds) { this.seconds = seconds; }
-    }
-    public class WaitForEndOfFrame : YieldInstruction { }
     public class AsyncOperation : YieldInstruction
     {
         public virtual bool isDone { get; internal set; }

@@ -78,10 +78,9 @@ namespace UnityEngine
             foreach (MonoBehaviour mb in Live()) if (mb.started) Call(mb, "FixedUpdate");
             Physics.Simulate();
             foreach (MonoBehaviour mb in Live()) if (mb.started) Call(mb, "Update");
-            StepCoroutines(false);
+            StepCoroutines();
             foreach (MonoBehaviour mb in Live()) if (mb.started) Call(mb, "LateUpdate");
             foreach (MonoBehaviour mb in Live()) if (mb.started) Call(mb, "OnGUI");
-            StepCoroutines(true);
             Input.EndFrame();
             foreach (var later in destroyLater.Where(d => d.at <= Time.time).ToList()) { destroyLater.Remove(later); Object.Destroy(later.obj); }
             while (destroyQueue.Count > 0) { Object o = destroyQueue[0]; destroyQueue.RemoveAt(0); DestroyNow(o); }
@@ -111,7 +110,7 @@ namespace UnityEngine
         }
 
         // ---- coroutines ----
-        static void StepCoroutines(bool endOfFrame)
+        static void StepCoroutines()
         {
             foreach (GameObject go in objects.ToArray())
             {
@@ -119,7 +118,7 @@ namespace UnityEngine
                 foreach (Component c in go.components.ToArray())
                     if (c is MonoBehaviour mb && !mb.destroyed)
                         foreach (Coroutine co in mb.coroutines.ToArray())
-                            if (!co.done && (co.waitingFor is WaitForEndOfFrame) == endOfFrame && (endOfFrame || co.steppedFrame != Time.frameCount)) Step(co);
+                            if (!co.done && co.steppedFrame != Time.frameCount) Step(co);
             }
         }
 
@@ -128,10 +127,6 @@ namespace UnityEngine
             if (co.done) return;
             switch (co.waitingFor)
             {
-                case WaitForSeconds w:
-                    if (w.until < 0f) w.until = Time.time + w.seconds;
-                    if (Time.time < w.until) return;
-                    break;
                 case Coroutine inner: if (!inner.done) return; break;
                 case AsyncOperation op: if (!op.isDone) return; break;
             }
@@ -147,7 +142,6 @@ namespace UnityEngine
                 object y = top.Current;
                 if (y is IEnumerator nested) { co.stack.Push(nested); continue; }
                 co.waitingFor = y;
-                if (y is WaitForSeconds w) w.until = Time.time + w.seconds;
                 return;
             }
             co.done = true;

@@ -7,12 +7,6 @@ using UnityEngine.EventSystems;
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 arg0);
-    public class UnityEvent<T0>
-    {
-        readonly List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
-        public void Invoke(T0 arg) { foreach (UnityAction<T0> c in calls.ToArray()) c(arg); }
-    }
 }
 
 namespace UnityEngine.EventSystems
@@ -34,8 +28,6 @@ namespace UnityEngine.EventSystems
 
 namespace UnityEngine.UI
 {
-    using UnityEngine.Events;
-
     public class Graphic : UIBehaviour
     {
         public Color color = Color.white;
@@ -73,21 +65,15 @@ namespace UnityEngine.UI
     public class Button : Selectable { }
     public class Toggle : Selectable
     {
-        public class ToggleEvent : UnityEvent<bool> { }
-        public ToggleEvent onValueChanged = new ToggleEvent();
         bool _isOn;
-        public bool isOn { get { return _isOn; } set { if (_isOn == value) return; _isOn = value; onValueChanged.Invoke(value); } }
+        public bool isOn { get { return _isOn; } set { _isOn = value; } }
     }
     public class InputField : Selectable
     {
         public delegate char OnValidateInput(string text, int charIndex, char addedChar);
-        public class SubmitEvent : UnityEvent<string> { }
-        public class OnChangeEvent : UnityEvent<string> { }
         public OnValidateInput onValidateInput;
-        public SubmitEvent onEndEdit = new SubmitEvent();
-        public OnChangeEvent onValueChanged = new OnChangeEvent();
         string _text = "";
-        public string text { get { return _text; } set { _text = value ?? ""; onValueChanged.Invoke(_text); } }
+        public string text { get { return _text; } set { _text = value ?? ""; } }
     }
     public class CanvasScaler : UIBehaviour { }
 
