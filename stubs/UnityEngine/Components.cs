@@ -209,7 +209,6 @@ namespace UnityEngine
     }
 
     // ---- animation ----
-    public class AnimationClip : Object { }
     /// <summary>Blank clips have length 0, so Play ends at once.</summary>
     public class Animation : Behaviour
     {
