@@ -130,8 +130,5 @@ namespace PhotonStandIn
                 if ((string)m[0] == op) return m;
             }
         }
-
-        /// <summary>How many messages wait in the queue.</summary>
-        public int Pending { get { return inbox.Count; } }
     }
 }
