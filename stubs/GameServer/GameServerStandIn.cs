@@ -60,13 +60,13 @@ namespace StandIn
 
     public class Report
     {
-        public string From, Title, Content, Time;
+        public string From, Title, Content;
     }
 
     public class CampaignEntry
     {
         public int CampaignId;
-        public string SessionPlayerId, PlayerId, TwitterId, Time;
+        public string SessionPlayerId, PlayerId, TwitterId;
     }
 
     public class GameServerStandIn
@@ -89,7 +89,6 @@ namespace StandIn
         int _nextUniqueId = 1;
 
         public Settings Settings { get; }
-        public int Port { get; }
         public List<Report> Reports { get; } = new List<Report>();
         public List<CampaignEntry> CampaignEntries { get; } = new List<CampaignEntry>();
         readonly List<string> _asked = new List<string>();
@@ -100,9 +99,8 @@ namespace StandIn
             lock (_lock) { return _asked.Count(n => n == name); }
         }
 
-        GameServerStandIn(int port, Settings settings)
+        GameServerStandIn(Settings settings)
         {
-            Port = port;
             Settings = settings;
         }
 
@@ -120,7 +118,7 @@ namespace StandIn
 
         public static GameServerStandIn Start(int port, Settings settings)
         {
-            var server = new GameServerStandIn(port, settings ?? new Settings());
+            var server = new GameServerStandIn(settings ?? new Settings());
             server._listener.Prefixes.Add($"http://127.0.0.1:{port}/");
             server._listener.Start();
             new Thread(server.Loop) { IsBackground = true, Name = "GameServerStandIn" }.Start();
@@ -283,7 +281,7 @@ namespace StandIn
                         return ToJson(Copy(friend));
                     }
                 case "userReport.php":
-                    Reports.Add(new Report { From = u.player_id, Title = Field(form, "title"), Content = Field(form, "content"), Time = Now() });
+                    Reports.Add(new Report { From = u.player_id, Title = Field(form, "title"), Content = Field(form, "content") });
                     Console.WriteLine($"[GameServer] report #{Reports.Count} from {u.player_id}: {Field(form, "title")}");
                     return "ok";
                 case "execBan.php":
@@ -301,7 +299,7 @@ namespace StandIn
                         CampaignEntries.Add(new CampaignEntry
                         {
                             CampaignId = Settings.campaign.campaign_id, SessionPlayerId = u.player_id,
-                            PlayerId = Field(form, "playerid"), TwitterId = twitter, Time = Now(),
+                            PlayerId = Field(form, "playerid"), TwitterId = twitter,
                         });
                         return "ok";
                     }
