@@ -8,21 +8,24 @@ using UnityEngine;
 
 namespace ExitGames.Client.Photon
 {
-    public enum DebugLevel : byte { }
+    public enum DebugLevel : byte { OFF, ERROR, WARNING, INFO, ALL }
 
-    public enum ConnectionProtocol : byte { Udp }
+    public enum ConnectionProtocol : byte { Udp, Tcp }
 }
 
 namespace ExitGames.Client.Photon.Chat
 {
     public interface IChatClientListener
     {
+        void DebugReturn(DebugLevel level, string message);
         void OnDisconnected();
         void OnConnected();
         void OnChatStateChange(ChatState state);
         void OnGetMessages(string channelName, string[] senders, object[] messages);
+        void OnPrivateMessage(string sender, object message, string channelName);
         void OnSubscribed(string[] channels, bool[] results);
         void OnUnsubscribed(string[] channels);
+        void OnStatusUpdate(string user, int status, bool gotMessage, object message);
     }
 
     public enum ChatState { Uninitialized, Connecting, Connected, Disconnected }
