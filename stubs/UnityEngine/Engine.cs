@@ -18,14 +18,10 @@ namespace UnityEngine
         static readonly Dictionary<(Type, string), MethodInfo[]> methodCache = new Dictionary<(Type, string), MethodInfo[]>();
         static string pendingScene;
 
-        /// <summary>Raised at the start of each frame (Photon pumps its connection here).</summary>
-        public static event Action BeforeFrame;
         /// <summary>Raised when the world is cleared between tests.</summary>
         public static event Action Cleared;
         /// <summary>Raised before a scene's objects are built.</summary>
         public static event Action<string> SceneLoading;
-        /// <summary>Raised after a scene has been built.</summary>
-        public static event Action<string> SceneLoaded;
 
         public static string CurrentScene { get; private set; }
         public static int ArrayPlaceholderLength = 32;
@@ -65,13 +61,11 @@ namespace UnityEngine
             CurrentScene = name;
             Debug.Log("[scene] " + name);
             scenes[name]();
-            SceneLoaded?.Invoke(name);
         }
 
         /// <summary>Runs one frame.</summary>
         public static void Frame()
         {
-            BeforeFrame?.Invoke();
             Time.Advance();
             foreach (MonoBehaviour mb in Live())
                 if (!mb.started && mb.awoken) { mb.started = true; object r = CallReturn(mb, "Start"); if (r is IEnumerator e) mb.StartCoroutine(e); }
