@@ -28,21 +28,17 @@ public class LoginTests : World
     public void KnownIdLogsInAndWrongPasswordCanBeRetried()
     {
         string id = NewId();
-        LoginScene login = Play.BootToLogin();
-        Play.Login(login, id, "rightpw");
-        Play.WaitPopup<Popup>("IDの新規作成").ButtonPushOK();
-        Play.WaitPopup<PopupChangeNickName>().ButtonPushNO();
-        Run(() => Engine.CurrentScene == "room", "room scene");
+        Play.EnterLobby(id); // its password is "secret1"
 
         Engine.Clear();
         Scenes.Register();
-        login = Play.BootToLogin();
+        LoginScene login = Play.BootToLogin();
         Assert.Equal(id, Get<UnityEngine.UI.InputField>(login, "_idInputField").text);
         Play.Login(login, id, "wrongpw");
         Play.WaitPopup<Popup>("認証エラー").ButtonPushOK();
         Assert.Equal("login", Engine.CurrentScene);
 
-        Play.Login(login, id, "rightpw");
+        Play.Login(login, id, "secret1");
         Run(() => Engine.CurrentScene == "room", "room scene after retry");
         Assert.DoesNotContain(Play.Popups(), p => Play.Text(p).Contains("IDの新規作成"));
         Assert.Equal(id, UserDataManager.GetCurrentUserData().player_id);
