@@ -369,7 +369,7 @@ public class InGameTests : World
             InGameUI.Instance.OnPushShowUserList();
             PopupRoomPlayers list = Play.WaitPopup<PopupRoomPlayers>();
             Assert.Equal(new[] { me.GetPlayerNameAndLoginID(), "Mike@mike1", "Tora@tora1" },
-                Get<Transform>(list, "_contentParent").Cast<Transform>().Select(n => Get<Text>(n.GetComponent<PopupNode_RoomPlayers>(), "_userNameText").text));
+                Match.Rows(list).Select(n => Get<Text>(n, "_userNameText").text));
             list.ButtonPushOK();
 
             rival.Conn.LeaveRoom();
@@ -481,6 +481,12 @@ public class InGameTests : World
 /// <summary>The match as the game's own client plays it.</summary>
 public static class Match
 {
+    /// <summary>The rows of the player list popup, in order.</summary>
+    public static PopupNode_RoomPlayers[] Rows(PopupRoomPlayers list)
+    {
+        return Reflect.Get<Transform>(list, "_contentParent").Cast<Transform>().Select(n => n.GetComponent<PopupNode_RoomPlayers>()).ToArray();
+    }
+
     /// <summary>Logs in a new id, creates a room from the lobby (RoomScene's create popup) and waits until
     /// the match scene has spawned the player.</summary>
     public static Player Create(string room)

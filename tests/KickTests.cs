@@ -50,8 +50,7 @@ public class KickTests : World
             voter.Spawned();
             target.Spawned();
             InGameUI.Instance.OnPushShowUserList();
-            PopupNode_RoomPlayers[] rows = Get<Transform>(Play.WaitPopup<PopupRoomPlayers>(), "_contentParent").Cast<Transform>()
-                .Select(n => n.GetComponent<PopupNode_RoomPlayers>()).ToArray();
+            PopupNode_RoomPlayers[] rows = Match.Rows(Play.WaitPopup<PopupRoomPlayers>());
             Assert.False(Get<Button>(rows[0], "_buttonKickout").interactable); // my own row
             rows[2].PushKick();
             Play.WaitPopup<Popup>("Tora\nのキック投票を行いますか？").ButtonPushYES();
