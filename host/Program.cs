@@ -1,5 +1,5 @@
-// The start: registers the scene table, loads the first scene and runs the frame loop until
-// stopped, printing the log. Settings: GAME_SERVER and PHOTON_SERVER/PHOTON_PORT point the game at
+// The start: registers the scene table, loads the first scene (or the scene named as the argument,
+// as a scene is opened on its own in the editor) and runs the frame loop until stopped, printing the log. Settings: GAME_SERVER and PHOTON_SERVER/PHOTON_PORT point the game at
 // the stand-in servers, GAME_DATA_PATH moves the save folder.
 using System;
 using System.Diagnostics;
@@ -8,10 +8,10 @@ using UnityEngine;
 
 public static class Program
 {
-    public static void Main()
+    public static void Main(string[] args)
     {
         UnityEngine.Debug.Logged += (type, message) => Console.WriteLine("[" + Time.frameCount + "] " + (type == LogType.Log ? "" : type + ": ") + message);
-        Scenes.Boot();
+        Scenes.Boot(args.Length > 0 ? args[0] : Scenes.First);
         var clock = Stopwatch.StartNew();
         double next = 0;
         while (true)

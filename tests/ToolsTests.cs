@@ -1,7 +1,9 @@
 // Issue 8, the tools: master mode (ban, campaign) in the room and the debug tools of the boot scene.
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -114,13 +116,23 @@ public class ToolsTests : World
     }
 
     [Fact]
-    public void DebugShowMemoryShowsMemoryFiguresAndFps()
+    public void DebugShowMemoryShowsRealFractionsFromTheFirstFrameAndFps()
     {
         Scenes.Boot();
+        Engine.Frame();
+        MemoryLineWithRealFractions();
         Run(() => Engine.CurrentScene == "login", "login scene");
         Engine.Frame();
+        Assert.EndsWith("\nFPS 30.0", MemoryLineWithRealFractions());
+    }
+
+    static string MemoryLineWithRealFractions()
+    {
         string text = Get<Text>(UnityEngine.Object.FindObjectOfType<DebugShowMemory>(), "_totalMemory").text;
-        Assert.Matches(@"^mono:\d+/\d+ kb\(.*%\)\ntotal:\d+/\d+ kb\(.*%\)\nFPS 30\.0$", text);
+        var m = Regex.Match(text, @"^mono:\d+/\d+ kb\((.+)%\)\ntotal:\d+/\d+ kb\((.+)%\)\nFPS \d+\.\d$");
+        Assert.True(m.Success, text);
+        Assert.All(new[] { m.Groups[1].Value, m.Groups[2].Value }, p => Assert.InRange(double.Parse(p, CultureInfo.InvariantCulture), 0.0, 100.0));
+        return text;
     }
 
     [Fact]
@@ -137,7 +149,7 @@ public class ToolsTests : World
     [Fact]
     public void ScreenShotSceneWritesAPngOnStartAndOnItsButton()
     {
-        Engine.LoadScene("screenshot");
+        Scenes.Boot("screenshot"); // as the start opens it: dotnet run --project host -- screenshot
         Engine.Frame();
         string[] shots = Directory.GetFiles(Application.persistentDataPath, "scr_*.png");
         Assert.Single(shots);

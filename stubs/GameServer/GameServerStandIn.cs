@@ -224,7 +224,6 @@ namespace StandIn
                 case "updateSessionTime.php":
                     return "ok";
                 case "userData.php":
-                case "battleResult.php":
                     return ToJson(Copy(me));
                 case "updateNickName.php":
                     {
@@ -248,13 +247,6 @@ namespace StandIn
                 case "updateTodohuken.php":
                     u.todohuken = Field(form, "todouhuken");
                     return "ok";
-                case "updatePlayerInfo.php":
-                    // Named in NetworkManager but never called: takes any of the editable fields.
-                    if (form.TryGetValue("nickname", out string n) && n.Trim().Length > 0) { u.nickname = n.Trim(); }
-                    if (form.TryGetValue("todouhuken", out string td)) { u.todohuken = td; }
-                    if (short.TryParse(Field(form, "chara_type"), out short ct) && ct >= 0) { u.chara_type = ct; }
-                    if (int.TryParse(Field(form, "chara_hash"), out int ch)) { u.chara_hash = ch; }
-                    return ToJson(Copy(me));
                 case "updateAfterTheBattle.php":
                     {
                         // NetworkManager.UpdateBattle sends iswin 0 for a win and 1 for a loss.
@@ -309,9 +301,9 @@ namespace StandIn
 
         static bool IsKnownPhp(string name) => name switch
         {
-            "login.php" or "logout.php" or "updateSessionTime.php" or "userData.php" or "battleResult.php"
+            "login.php" or "logout.php" or "updateSessionTime.php" or "userData.php"
             or "updateNickName.php" or "updateCharacterType.php" or "updateCharaHash.php" or "updateTodohuken.php"
-            or "updatePlayerInfo.php" or "updateAfterTheBattle.php" or "getOtherPlayer.php" or "getFriendPlayer.php"
+            or "updateAfterTheBattle.php" or "getOtherPlayer.php" or "getFriendPlayer.php"
             or "userReport.php" or "execBan.php" or "Campaign/sendCampaign.php" => true,
             _ => false,
         };

@@ -362,12 +362,15 @@ namespace UnityEngine.SceneManagement
 
 namespace UnityEngine.Profiling
 {
-    /// <summary>Memory figures from the runtime's own counters.</summary>
+    /// <summary>Live readings of this process: the managed bytes in use, the memory committed to the process
+    /// (the managed heap lives in it; the runtime gives no live figure of the heap's own share) and its
+    /// reserved address space. Used never tops committed, nor committed reserved.</summary>
     public static class Profiler
     {
-        public static long GetTotalAllocatedMemoryLong() { return GC.GetTotalMemory(false); }
-        public static long GetTotalReservedMemoryLong() { return GC.GetGCMemoryInfo().HeapSizeBytes + Environment.WorkingSet / 4; }
+        public static long GetTotalAllocatedMemoryLong() { return Committed(); }
+        public static long GetTotalReservedMemoryLong() { using (var p = System.Diagnostics.Process.GetCurrentProcess()) return p.VirtualMemorySize64; }
         public static long GetMonoUsedSizeLong() { return GC.GetTotalMemory(false); }
-        public static long GetMonoHeapSizeLong() { return GC.GetGCMemoryInfo().HeapSizeBytes; }
+        public static long GetMonoHeapSizeLong() { return Committed(); }
+        static long Committed() { using (var p = System.Diagnostics.Process.GetCurrentProcess()) return p.PrivateMemorySize64; }
     }
 }
