@@ -158,6 +158,27 @@ public class InGameTests : World
     }
 
     [Fact]
+    public void ARivalsBombLandsOnTheGroundAndItsBlastHurtsThePlayerWhereItComesDown()
+    {
+        Player me = Match.Create("arena");
+        using (var rival = new Rival("Mike", "mike1"))
+        {
+            rival.Spawned();
+            Match.WalkTo(me, new Vector3(6f, 0f, -6f));
+            rival.Send(PlayerManager.Instance, "RPCSetDisableSafezone", rival.Actor);
+            // Thrown along -z from 17.5 away, the bomb comes down a little short of me.
+            Vector3 from = new Vector3(6f, 0f, 11.5f);
+            rival.Send(PlayerManager.Instance, "RPCShoot", rival.Actor, (short)3, (short)ShotManager.eShotType.Bomb, Rival.Pos(from + Vector3.up, 180f), Rival.Pos(from, 180f), (short)300);
+            BaseShot blast = null;
+            Run(() => (blast = Object.FindObjectsOfType<BaseShot>().FirstOrDefault(s => Get<ShotManager.eShotType>(s, "_shotType") == ShotManager.eShotType.BombChildBomb)) != null, "the blast", 120);
+            Assert.InRange(blast.transform.position.y, 0f, 0.5f);
+            Assert.InRange(blast.transform.position.z, -5f, -3f);
+            Assert.Equal(new object[] { me.GetPhotonPlayerID(), (short)1000, (short)700, (short)300 }, rival.Wait("RPCSyncHPAndDamage"));
+            Assert.Equal(700, me.GetHP());
+        }
+    }
+
+    [Fact]
     public void AShotBreaksABoxTheMasterDropsItemsAPickupAppliesAndLateJoinersGetBoxesAndItemsUntilTheBoxComesBack()
     {
         Player me = Match.Create("arena");
