@@ -1,6 +1,7 @@
 // The start: registers the scene table, loads the first scene (or the scene named as the argument,
-// as a scene is opened on its own in the editor) and runs the frame loop until stopped, printing the log. Settings: GAME_SERVER and PHOTON_SERVER/PHOTON_PORT point the game at
-// the stand-in servers, GAME_DATA_PATH moves the save folder.
+// as a scene is opened on its own in the editor) and runs the frame loop until stopped, printing the
+// log. Settings: GAME_SERVER and PHOTON_SERVER/PHOTON_PORT point the game at the stand-in servers,
+// GAME_DATA_PATH moves the save folder.
 using System;
 using System.Diagnostics;
 using System.Threading;
