@@ -36,56 +36,56 @@ public class ChatMessageParser
 				continue;
 
 			string parseStr = "n:";
-			if ( ss.Contains( parseStr ) )
+			if ( ss.StartsWith( parseStr, StringComparison.Ordinal ) )
 			{
 				this.Name = ss.Substring( parseStr.Length );
 			}
 			else {
 				parseStr = "l:";
-				if ( ss.Contains( parseStr ) )
+				if ( ss.StartsWith( parseStr, StringComparison.Ordinal ) )
 				{
 					this.LoginID = ss.Substring( parseStr.Length );
 				}
 				else {
 					parseStr = "s:";
-					if ( ss.Contains( parseStr ) )
+					if ( ss.StartsWith( parseStr, StringComparison.Ordinal ) )
 					{
 						this.ChatStr = ss.Substring( parseStr.Length );
 					}
 					else {
 						parseStr = "w:";
-						if ( ss.Contains( parseStr ) )
+						if ( ss.StartsWith( parseStr, StringComparison.Ordinal ) )
 						{
 							uint.TryParse( ss.Substring( parseStr.Length ), out this.PlayerPoint );
 						}
 						else {
 							parseStr = "m:";
-							if ( ss.Contains( parseStr ) )
+							if ( ss.StartsWith( parseStr, StringComparison.Ordinal ) )
 							{
 								uint.TryParse( ss.Substring( parseStr.Length ), out this.LosePoint );
 							}
 							else {
 								parseStr = "p:";
-								if ( ss.Contains( parseStr ) )
+								if ( ss.StartsWith( parseStr, StringComparison.Ordinal ) )
 								{
 									short.TryParse( ss.Substring( parseStr.Length ), out this.PhotonPlayerID );
 								}
 								else {
 									parseStr = "c:";
-									if ( ss.Contains( parseStr ) )
+									if ( ss.StartsWith( parseStr, StringComparison.Ordinal ) )
 									{
 										short.TryParse( ss.Substring( parseStr.Length ), out this.CharaType );
 									}
 									else {
 										parseStr = "r:";
-										if ( ss.Contains( parseStr ) )
+										if ( ss.StartsWith( parseStr, StringComparison.Ordinal ) )
 										{
 											short.TryParse( ss.Substring( parseStr.Length ), out this.Rate );
 										}
 										else
 										{
 											parseStr = "g:";
-											if ( ss.Contains( parseStr ) )
+											if ( ss.StartsWith( parseStr, StringComparison.Ordinal ) )
 											{
 												int.TryParse( ss.Substring( parseStr.Length ), out this.IsGM );
 											}

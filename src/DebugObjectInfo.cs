@@ -29,7 +29,7 @@ public class DebugObjectInfo : MonoBehaviour {
             if ( text == null )
                 continue;
 
-            if ( text.text.Contains( paramName + " : " ) )
+            if ( text.text.Contains( ">" + paramName + " : " ) )
             {
                 t = text;
                 break;

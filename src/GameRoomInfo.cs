@@ -21,15 +21,15 @@ public class GameRoomInfo {
         foreach (string str in list) {
             if (str != null) {
                 string templateText = "roomname:";
-                if (str.Contains(templateText)) {
+                if (str.StartsWith(templateText, System.StringComparison.Ordinal)) {
                     Name = str.Substring(str.IndexOf(templateText) + templateText.Length);
                 } else {
                     templateText = "password:";
-                    if (str.Contains(templateText)) {
+                    if (str.StartsWith(templateText, System.StringComparison.Ordinal)) {
                         Password = str.Substring(str.IndexOf(templateText) + templateText.Length);
                     } else {
                         templateText = "maxrate:";
-                        if (str.Contains(templateText)) {
+                        if (str.StartsWith(templateText, System.StringComparison.Ordinal)) {
                             int.TryParse(str.Substring(str.IndexOf(templateText) + templateText.Length), out MaxRate);
                         } else {
 
@@ -47,9 +47,9 @@ public class GameRoomInfo {
     ) {
         string fText = string.Empty;        //フォーマット済みのテキスト
 
-        fText = roomName + "\r\n";
-        fText += passWord + "\r\n";
-        fText += maxRate.ToString();
+        fText = "roomname:" + roomName + "\r\n";
+        fText += "password:" + passWord + "\r\n";
+        fText += "maxrate:" + maxRate.ToString();
 
         return fText;
     }

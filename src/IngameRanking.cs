@@ -68,19 +68,21 @@ public class IngameRanking : MonoBehaviour {
         }
 		// 出力用(キル数が等しければ同じ順位)
 		int currentRank = 1;
-		for(int i=0;i<5;i++){// 五人まで
+		for(int i=0;i<_arrPlayer.Length;i++){
 			if(_arrPlayer[i]==null){
 				continue;
 			}
 			if(i>=1 && (_arrPlayer[i-1].GetKillCount() != _arrPlayer[i].GetKillCount())){
 				currentRank++;
 			}
-			_strBuilder.Append("#");
-			_strBuilder.Append(currentRank.ToString().PadRight(3,' '));
-			_strBuilder.Append(_arrPlayer[i].GetKillCount().ToString().PadLeft(4,' '));
-			_strBuilder.Append("KILL ");
-			_strBuilder.Append(_arrPlayer[i].GetPlayerNameAndLoginID());
-			_strBuilder.Append("\n");
+			if(i<5){// 表示は五人まで
+				_strBuilder.Append("#");
+				_strBuilder.Append(currentRank.ToString().PadRight(3,' '));
+				_strBuilder.Append(_arrPlayer[i].GetKillCount().ToString().PadLeft(4,' '));
+				_strBuilder.Append("KILL ");
+				_strBuilder.Append(_arrPlayer[i].GetPlayerNameAndLoginID());
+				_strBuilder.Append("\n");
+			}
 			// 自分は？
 			if(myPlayer == _arrPlayer[i]){
 				t_currentMyRank = currentRank;

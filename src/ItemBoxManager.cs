@@ -166,8 +166,7 @@ public class ItemBoxManager : SingletonMonoBehaviour<ItemBoxManager>
     //IDから箱を取得
     protected ItemBox GetItemBoxFromID(int id)
     {
-        // The ID is used as the list index directly, so a missing child component would shift the
-        // indices.
+        // The ID is the box's list position (given in Awake), used as the list index directly.
         if(!Common.CheckList(_listItemBox, id))
         {
             return null;
@@ -207,9 +206,8 @@ public class ItemBoxManager : SingletonMonoBehaviour<ItemBoxManager>
                 if (box)
                 {
                     _listItemBox.Add(box);
-                    // The ID is the child index, not the list position; if a child lacks ItemBox
-                    // the two differ and lookups break.
-                    box.ItemBoxID = i;
+                    // The ID is the list position, which lookups by ID index.
+                    box.ItemBoxID = _listItemBox.Count - 1;
                     // Only the master rolls the initial types; other clients get them through
                     // RPCSyncItemBox when they join.
                     if(PhotonNetwork.isMasterClient)

@@ -230,11 +230,9 @@ public class LoginScene : BaseScene
                     {
                         if(NetworkManager.Instance.LastWWWStr != Application.version)
                         {
-                            string currentDot = Application.version.Replace(".", string.Empty);
-                            string webDot = NetworkManager.Instance.LastWWWStr.Replace(".", string.Empty);
-                            int current, web;
-                            // 数値が大きい方が新しいから
-                            if(int.TryParse(currentDot,out current) && int.TryParse(webDot, out web) &&
+                            System.Version current, web;
+                            // 数値が大きい方が新しいから(部分ごとに比べる)
+                            if(System.Version.TryParse(Application.version, out current) && System.Version.TryParse(NetworkManager.Instance.LastWWWStr, out web) &&
                                web > current)
                             {
                                 PopupManager.OpenPopup("アプリが最新バージョンではありません。\nお手数ですがアップデートを行って下さい。\n\nアップデートをしない場合、\n接続先が変わり\n他のプレイヤーが見つからない\n場合があります。"

@@ -93,6 +93,7 @@ public class PlayerCharacter : MonoBehaviour {
                     return;
                 this._animation.Stop();
                 this._animation.Play( name );
+                this._currentAnimation = name;
             }
             else {
                 this._animation.CrossFade( name, 0.1f );

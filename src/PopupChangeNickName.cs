@@ -75,8 +75,8 @@ public class PopupChangeNickName : Popup
 			if (SingletonMonoBehaviour<NetworkManager>.Instance.LastError != NetworkManager.ErrorType.None) {
 				// ニックネーム変更エラー
 				PopupManager.OpenPopup("ニックネーム変更エラー : " + SingletonMonoBehaviour<NetworkManager>.Instance.LastError.ToString());
-				// On error the popup stays open and WaitChange is kept, so this branch runs again
-				// next frame and opens the error popup repeatedly.
+				// On error the popup stays open for another try.
+				_state.ChangeState(eState.Idle);
 				return;
 			}
 			else {
@@ -122,7 +122,7 @@ public class PopupChangeNickName : Popup
 	/// </summary>
 	public override void ButtonPushYES()
 	{
-		if (_currentMode != PopMode.Main) {
+		if (_currentMode != PopMode.Main || _state.CurrentState == eState.WaitChange) {
 			return;
 		}
 		_currentResult = PopResult.Yes;
@@ -148,10 +148,11 @@ public class PopupChangeNickName : Popup
 			PopupManager.OpenPopup("使用できない文字が含まれています。");
 			return;
 		}
-		// There is no null check on NetworkManager here, unlike in UpdateWaitChange.
-		SingletonMonoBehaviour<NetworkManager>.Instance.UpdateNickName(changeNickName);
+		if (SingletonMonoBehaviour<NetworkManager>.Instance) {
+			SingletonMonoBehaviour<NetworkManager>.Instance.UpdateNickName(changeNickName);
+		}
 		// Result handling and closing happen in UpdateWaitChange once the request is no longer
-		// busy.
+		// busy (or at once, without a NetworkManager).
 		_state.ChangeState(eState.WaitChange);
 	}
 }

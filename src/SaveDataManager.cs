@@ -212,35 +212,43 @@ public class SaveDataManager : SingletonMonoBehaviour<SaveDataManager>
         byte[] ivByteArr = null;
         byte[] base64ByteArr = null;
 
-        // バイトファイルの読み込み.
-        using (FileStream fileStream = new FileStream(path, FileMode.Open, FileAccess.Read))
+        try
         {
-            using (BinaryReader binReader = new BinaryReader(fileStream))
+            // バイトファイルの読み込み.
+            using (FileStream fileStream = new FileStream(path, FileMode.Open, FileAccess.Read))
             {
-                if (EnableEncrypt)
+                using (BinaryReader binReader = new BinaryReader(fileStream))
                 {
-                    int length = binReader.ReadInt32();
-                    ivByteArr = binReader.ReadBytes(length);
-                    length = binReader.ReadInt32();
-                    base64ByteArr = binReader.ReadBytes(length);
-                }
-                else
-                {
-                    json = binReader.ReadString();
+                    if (EnableEncrypt)
+                    {
+                        int length = binReader.ReadInt32();
+                        ivByteArr = binReader.ReadBytes(length);
+                        length = binReader.ReadInt32();
+                        base64ByteArr = binReader.ReadBytes(length);
+                    }
+                    else
+                    {
+                        json = binReader.ReadString();
+                    }
                 }
             }
-        }
 
-        if (EnableEncrypt)
+            if (EnableEncrypt)
+            {
+                // シリアライズビットコンバーターに戻す.
+                string iv = Encoding.UTF8.GetString(ivByteArr);
+                string base64 = Encoding.UTF8.GetString(base64ByteArr);
+
+                DecryptAesBase64(base64, iv, out json);
+            }
+
+            return JsonUtility.FromJson<SaveDataGlobal>(json);
+        }
+        catch (Exception)
         {
-            // シリアライズビットコンバーターに戻す.
-            string iv = Encoding.UTF8.GetString(ivByteArr);
-            string base64 = Encoding.UTF8.GetString(base64ByteArr);
-
-            DecryptAesBase64(base64, iv, out json);
+            // 壊れたセーブデータは読めないものとして扱う.
+            return null;
         }
-
-        return JsonUtility.FromJson<SaveDataGlobal>(json);
     }
 
     // バックアップのデータがあるか?

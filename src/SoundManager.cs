@@ -197,9 +197,9 @@ public class SoundManager : SingletonMonoBehaviour<SoundManager>
 			return;
 		}
 
-		// Asking for the clip already loaded does nothing unless forcePlay is set, so repeated
+		// Asking for the clip already playing does nothing unless forcePlay is set, so repeated
 		// calls don't restart the track.
-		if(!forcePlay && m_cAudioSourceBGM.clip == m_AudioClipBGM[(int)eID]){
+		if(!forcePlay && m_cAudioSourceBGM.clip == m_AudioClipBGM[(int)eID] && m_cAudioSourceBGM.isPlaying){
 			return;
 		}
 

@@ -101,10 +101,8 @@ public class StateMachine<EnumT> where EnumT : IConvertible
 		    _currentStateFunction.StateExit != null)
 		{
 			_currentStateFunction.StateExit();
-			// Exit is cleared after it runs, so it fires at most once per registered
-			// BaseStateFunction object.
-			_currentStateFunction.StateExit = null;
 		}
+		_currentStateFunction = null;
 
 		_listStateFunction.Clear();
 	}
@@ -119,8 +117,8 @@ public class StateMachine<EnumT> where EnumT : IConvertible
 		    _currentStateFunction.StateExit != null)
 		{
 			_currentStateFunction.StateExit();
-			_currentStateFunction.StateExit = null;
 		}
+		_currentStateFunction = null;
 
 		// The state timer, step and step timer reset on every change, even a change to the same
 		// state.

@@ -332,6 +332,30 @@ public class InGameTests : World
     }
 
     [Fact]
+    public void TheRankAtTheGameOverCountsThePlayersBeyondTheFiveListed()
+    {
+        Player me = Match.Create("arena");
+        List<Rival> rivals = Enumerable.Range(1, 6).Select(i => new Rival("R" + i, "r" + i)).ToList();
+        try
+        {
+            rivals.ForEach(r => r.Spawned());
+            rivals[0].Send(PlayerManager.Instance, "RPCDead", rivals[0].Actor, me.GetPhotonPlayerID());
+            Run(() => me.GetKillCount() == 1, "my kill, first place");
+            foreach (Rival r in rivals.Skip(1))
+                r.Send(PlayerManager.Instance, "RPCJoinSync", r.Actor, Rival.Pos(new Vector3(r.Actor, 0f, 6f)), (short)1500, (short)1000, (short)1000, 0, 0, 1f, 4f, (short)2, false);
+            Run(() => rivals.Skip(1).All(r => r.Spawned().GetKillCount() == 2), "five rivals ahead with two kills");
+            Engine.Frames(1);
+            Assert.DoesNotContain(me.GetPlayerNameAndLoginID(), Get<Text>(Object.FindObjectOfType<IngameRanking>(), "_text").text.Split("YOU")[0]);
+
+            rivals[1].Send(PlayerManager.Instance, "RPCDead", me.GetPhotonPlayerID(), rivals[1].Actor);
+            GameOver gameOver = Get<GameOver>(InGameScene.Instance, "_gameOver");
+            Run(() => gameOver.IsMainState() && gameOver.gameObject.activeSelf, "the game-over screen");
+            Assert.Equal("最終記録 2位 1KILL", Get<Text>(gameOver, "_result").text);
+        }
+        finally { rivals.ForEach(r => r.Dispose()); }
+    }
+
+    [Fact]
     public void AFallIsASelfDestructAndContinueShowsANonMasterAnAdOneTimeInThree()
     {
         using (var rival = new Rival("Mike", "mike1", create: "cliff"))

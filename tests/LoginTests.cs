@@ -32,8 +32,11 @@ public class LoginTests : World
 
         Engine.Clear();
         Scenes.Register();
+        string save = System.IO.Path.Combine(Application.persistentDataPath, "nekosen.nyan");
+        System.IO.File.Copy(save, save + "_backup", true);
+        System.IO.File.WriteAllBytes(save, System.IO.File.ReadAllBytes(save).Take(20).ToArray()); // a write cut short
         LoginScene login = Play.BootToLogin();
-        Assert.Equal(id, Get<UnityEngine.UI.InputField>(login, "_idInputField").text);
+        Assert.Equal(id, Get<UnityEngine.UI.InputField>(login, "_idInputField").text); // from the backup
         Play.Login(login, id, "wrongpw");
         Play.WaitPopup<Popup>("認証エラー").ButtonPushOK();
         Assert.Equal("login", Engine.CurrentScene);

@@ -194,8 +194,8 @@ public class RoomTests : World
         Play.WaitPopup<Popup>("連続送信制限").ButtonPushOK();
         Assert.Equal("again", Get<InputField>(chat, "_chatInputField").text);
 
-        mike.Publish("Channel1", ChatMessageParser.Parse("Mike", "mike1", "hi Tama", 3, 2, 4, 1, 1600, 1));
-        Run(() => Lobby.ChatNodes(chat).Length == 2 && Get<Text>(Lobby.ChatNodes(chat)[0], "_textChatStr").text == "hi Tama", "Mike's message");
+        mike.Publish("Channel1", ChatMessageParser.Parse("Mike", "mike1", "hi Tama n:Tora", 3, 2, 4, 1, 1600, 1)); // a field prefix inside the text
+        Run(() => Lobby.ChatNodes(chat).Length == 2 && Get<Text>(Lobby.ChatNodes(chat)[0], "_textChatStr").text == "hi Tama n:Tora", "Mike's message");
         ChatUINode[] nodes = Lobby.ChatNodes(chat);
         Assert.Equal("[Mike@mike1]★GM", Get<Text>(nodes[0], "_textNameID").text);
         Assert.Equal("[Tama@" + me + "]", Get<Text>(nodes[1], "_textNameID").text);
@@ -203,7 +203,7 @@ public class RoomTests : World
         string[] log = ChatUIManagement.GetChatLogStrs();
         Assert.Equal(256, log.Length);
         Assert.StartsWith("[Mike@mike1★GM] ", log[255]);
-        Assert.EndsWith("\nhi Tama", log[255]);
+        Assert.EndsWith("\nhi Tama n:Tora", log[255]);
         Assert.EndsWith("\nhello ****", log[254]);
         Assert.Null(log[253]);
     }
@@ -253,6 +253,11 @@ public class RoomTests : World
         Lobby.Type(nick, "_inputField", "Ta ma");
         nick.ButtonPushYES();
         Play.WaitPopup<Popup>("使用できない文字が含まれています。").ButtonPushOK();
+        Lobby.Type(nick, "_inputField", "\t"); // the server refuses a name that is blank once trimmed
+        nick.ButtonPushYES();
+        Play.WaitPopup<Popup>("ニックネーム変更エラー : Unknown").ButtonPushOK();
+        Engine.Frames(5);
+        Assert.DoesNotContain(Play.Popups(), p => !p.IsClose() && Play.Text(p).StartsWith("ニックネーム変更エラー"));
         Lobby.Type(nick, "_inputField", "Kuro");
         nick.ButtonPushYES();
         Play.WaitPopup<Popup>("ニックネームをKuroに変更しました。").ButtonPushOK();
